@@ -574,6 +574,7 @@ namespace UnityEngine.Internal
             loadedLevel = -1;
             quitRequested = false;
             Input.Reset();
+            PlayerPrefs.Unload();
             ResetHook?.Invoke();
         }
 
