@@ -29,7 +29,7 @@ public class ConfirmationOverlay : MonoBehaviour {
 	/// Child 0 holds the title and child 1 holds the body. An empty title falls back to "Are you
 	/// sure?".
 	/// </summary>
-	public void ShowConfirmation(string title, string bodyText, bool hideCancelButton, OnButtonClicked onConfirmClicked, OnButtonClicked onCancelClicked = null) {
+	public void ShowConfirmation(string title, string bodyText, bool hideCancelButton, OnButtonClicked onConfirmClicked = null, OnButtonClicked onCancelClicked = null) {
 		gameObject.SetActive(true);
 		if (title != string.Empty)
 			transform.GetChild(0).GetComponent<TextMesh>().text = title;

@@ -388,12 +388,17 @@ namespace UnityEngine.Internal
         {
             if (prefabs.TryGetValue(path, out var prefab) && prefab) return prefab;
             if (!prefabBuilders.TryGetValue(path, out var build)) return null;
+            return prefabs[path] = Asset(build);
+        }
+
+        /// <summary>Builds a prefab asset: out of the scene and sent no messages; Instantiate makes scene copies of it.</summary>
+        public static GameObject Asset(Func<GameObject> build)
+        {
             var was = buildingAsset;
             buildingAsset = true;
             buildDepth++;
-            try { prefab = build(); }
+            try { return build(); }
             finally { buildingAsset = was; buildDepth--; pendingAwake.RemoveAll(c => c.owner.isAsset); }
-            return prefabs[path] = prefab;
         }
 
         internal static IEnumerable<string> PrefabPaths() { return prefabBuilders.Keys; }

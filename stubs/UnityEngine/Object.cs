@@ -50,7 +50,14 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type) { return Engine.FindObjectsOfType(type).FirstOrDefault(); }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjectsOfType(type).ToArray(); }
+        /// <summary>The array's runtime element type is the type asked for, so it casts to T[] as in Unity.</summary>
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = Engine.FindObjectsOfType(type).ToArray();
+            var array = Array.CreateInstance(type, found.Length);
+            Array.Copy(found, array, found.Length);
+            return (Object[])array;
+        }
         public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
     }
 
