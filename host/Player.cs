@@ -54,7 +54,7 @@ public class Player
             case "key":
                 if (!Enum.TryParse(arg, out KeyCode key)) { output.WriteLine("no such key: " + arg); break; }
                 Engine.Key(key, true);
-                After(0, () => Engine.Key(key, false));
+                After(0, () => Release(() => Engine.Key(key, false)));
                 break;
             case "wait": busyUntil = clock + float.Parse(arg, CultureInfo.InvariantCulture); break;
             case "show": output.Write(Show()); break;
@@ -76,7 +76,14 @@ public class Player
         if (point == null) { output.WriteLine("nothing to tap: " + name); return; }
         Engine.MoveMouse(point.Value);
         Engine.MouseButton(0, true);
-        After(seconds, () => Engine.MouseButton(0, false));
+        After(seconds, () => Release(() => Engine.MouseButton(0, false)));
+    }
+
+    /// <summary>Lets go, and gives the game one frame without the press before the next command, as a hand would.</summary>
+    void Release(Action release)
+    {
+        release();
+        After(0, () => { });
     }
 
     /// <summary>Where the named object shows on screen: its collider as its input camera sees it, its GUI element's

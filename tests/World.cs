@@ -1,7 +1,14 @@
-// Test helpers: a fresh engine stand-in for each test, frames at a fixed step, and taps through the host's player.
+// Test helpers: a fresh engine stand-in and fresh game statics for each test (as a new run of the player would have),
+// a clock that advances with the frames, a local time server, and input through the host's player.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Internal;
 
@@ -13,18 +20,77 @@ public abstract class World : IDisposable
     protected readonly List<string> errors = new List<string>();
     protected readonly StringWriter output = new StringWriter();
     protected readonly Player player;
+    static double clock;
+
+    /// <summary>What the local time server answers: the time, or (when false) nothing it can parse.</summary>
+    protected static bool timeServerAnswers = true;
+    protected static DateTime serverTime = DateTime.Now;
+
+    static World()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        HttpClient_DefaultProxy(new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port));
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                using (var client = await listener.AcceptTcpClientAsync())
+                {
+                    var stream = client.GetStream();
+                    await stream.ReadAsync(new byte[4096].AsMemory());
+                    var body = timeServerAnswers ? serverTime.ToString("yyyy/MM/dd H:mm:ss") : "busy";
+                    var reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                    await stream.WriteAsync(reply, 0, reply.Length);
+                }
+            }
+        });
+    }
+
+    static void HttpClient_DefaultProxy(IWebProxy proxy) { System.Net.Http.HttpClient.DefaultProxy = proxy; }
 
     protected World()
     {
         Engine.prefsPath = null;
+        Engine.platform = RuntimePlatform.LinuxPlayer;
         Engine.Reset();
+        FreshStatics();
+        timeServerAnswers = true;
+        serverTime = DateTime.Now;
+        Engine.realtimeClock = () => clock;
         Engine.logged = (type, message) => { if (type == "error") errors.Add(message); };
         player = new Player(output);
     }
 
     public virtual void Dispose() { Engine.Reset(); }
 
-    protected void Frames(int count) { for (var i = 0; i < count; i++) player.Step(Step); }
+    static readonly List<KeyValuePair<FieldInfo, object>> startStatics = StartStatics();
+
+    /// <summary>Every static of the game (and of the outside packages' stand-ins) as a new run starts with it.</summary>
+    static List<KeyValuePair<FieldInfo, object>> StartStatics()
+    {
+        var types = typeof(CapGameManager).Assembly.GetTypes()
+            .Concat(typeof(Engine).Assembly.GetTypes().Where(t => !(t.Namespace ?? "").StartsWith("UnityEngine")))
+            .Where(t => !t.IsGenericTypeDefinition).ToList();
+        foreach (var type in types) System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+        return types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly)
+            .Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
+    }
+
+    static void FreshStatics()
+    {
+        foreach (var pair in startStatics) pair.Key.SetValue(null, pair.Value is System.Array array ? array.Clone() : pair.Value);
+    }
+
+    protected void Frames(int count)
+    {
+        for (var i = 0; i < count; i++)
+        {
+            clock += Step;
+            player.Step(Step);
+        }
+    }
 
     protected void Seconds(float seconds) { Frames((int)Math.Ceiling(seconds / Step)); }
 
@@ -33,7 +99,7 @@ public abstract class World : IDisposable
     {
         output.GetStringBuilder().Clear();
         player.Run(command);
-        player.Settle();
+        while (!player.Ready && !Engine.quitRequested) Frames(1);
         return output.ToString();
     }
 
@@ -55,4 +121,34 @@ public abstract class World : IDisposable
         go.GetComponent<Camera>().orthographic = orthographic;
         return go.GetComponent<Camera>();
     }
+
+    /// <summary>Starts the host's main scene and runs frames until the game has loaded.</summary>
+    protected void StartMain()
+    {
+        Scenes.RegisterAll();
+        Engine.LoadLevelNow(Scenes.Main);
+        for (var i = 0; i < 600 && !CapGameManager.isLoaded; i++)
+        {
+            Frames(1);
+            // The time server answers in real time: the frames wait for it, as they would at 30 a second.
+            if (ServerTime.isConnecting) System.Threading.Thread.Sleep(5);
+        }
+        Seconds(0.5f);
+    }
+
+    /// <summary>Quits and starts again with what was saved, as a second run of the host does.</summary>
+    protected void Restart(Action beforeStart = null)
+    {
+        var prefs = Path.GetTempFileName();
+        Engine.prefsPath = prefs;
+        PlayerPrefs.Save();
+        Engine.Reset();
+        FreshStatics();
+        beforeStart?.Invoke();
+        StartMain();
+        Engine.prefsPath = null;
+        File.Delete(prefs);
+    }
+
+    protected static string Text(string path) { return Player.Find(path).GetComponent<TextMesh>().text; }
 }
