@@ -1807,8 +1807,6 @@ public class CapGameManager : MonoBehaviour
         if(  upgrade.isPurchased)
             return false;       
 
-        upgrade.SetPurchased();
-
         if(deductCost)
         {
             // double check checking cost
@@ -1829,6 +1827,8 @@ public class CapGameManager : MonoBehaviour
             ScheduleSave();
         }
         
+        upgrade.SetPurchased();
+
         switch (upgrade.type) {
         case CapGameUpgrade.Type.Cash_EnterpriseProfits:
             instance.enterprises[upgrade.target].IncreaseUpgradeMultiplier(upgrade.modifier);

@@ -100,6 +100,7 @@ public abstract class World : IDisposable
         output.GetStringBuilder().Clear();
         player.Run(command);
         while (!player.Ready && !Engine.quitRequested) Frames(1);
+        Xunit.Assert.DoesNotContain("nothing to tap", output.ToString());
         return output.ToString();
     }
 
@@ -127,12 +128,20 @@ public abstract class World : IDisposable
     {
         Scenes.RegisterAll();
         Engine.LoadLevelNow(Scenes.Main);
+        WaitLoaded();
+    }
+
+    /// <summary>Runs frames until the (re)loaded game has loaded its save, and a moment more.</summary>
+    protected void WaitLoaded()
+    {
         for (var i = 0; i < 600 && !CapGameManager.isLoaded; i++)
         {
             Frames(1);
             // The time server answers in real time: the frames wait for it, as they would at 30 a second.
-            if (ServerTime.isConnecting) System.Threading.Thread.Sleep(5);
+            if (ServerTime.isConnecting) System.Threading.Thread.Sleep(33);
         }
+        Xunit.Assert.True(CapGameManager.isLoaded);
+        Xunit.Assert.True(ServerTime.forceLocalTime != timeServerAnswers, "time server " + (timeServerAnswers ? "unused" : "used"));
         Seconds(0.5f);
     }
 
