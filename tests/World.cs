@@ -138,7 +138,7 @@ public abstract class World : IDisposable
         {
             Frames(1);
             // The time server answers in real time: the frames wait for it, as they would at 30 a second.
-            if (ServerTime.isConnecting) System.Threading.Thread.Sleep(33);
+            if (ServerTime.isConnecting) System.Threading.Thread.Sleep(timeServerAnswers ? 33 : 1);
         }
         Xunit.Assert.True(CapGameManager.isLoaded);
         Xunit.Assert.True(ServerTime.forceLocalTime != timeServerAnswers, "time server " + (timeServerAnswers ? "unused" : "used"));

@@ -514,6 +514,7 @@ namespace UnityEngine.Internal
             time += deltaTime;
             RunStarts();
             fixedAccumulator += deltaTime;
+            var fixedBehaviours = Behaviours();
             while (Time.fixedDeltaTime > 0 && fixedAccumulator >= Time.fixedDeltaTime)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
@@ -521,7 +522,7 @@ namespace UnityEngine.Internal
                 inFixedStep = true;
                 try
                 {
-                    foreach (var b in Behaviours()) if (b.isActiveAndEnabled && b.startCalled) Message(b, "FixedUpdate");
+                    foreach (var b in fixedBehaviours) if (b.isActiveAndEnabled && b.startCalled) Message(b, "FixedUpdate");
                     physicsStep?.Invoke(Time.fixedDeltaTime);
                     ResumeCoroutines(c => c.waitFor is WaitForFixedUpdate);
                 }

@@ -416,20 +416,23 @@ namespace UnityEngine
             foreach (Rigidbody body in Engine.FindObjectsOfType(typeof(Rigidbody))) body.Step(dt);
 
             var colliders = SceneColliders();
-            var boxes = colliders.Select(c => c.bounds).ToArray();
+            var boxes = new Bounds?[colliders.Count];
+            Bounds Box(int k) { return (boxes[k] ?? (boxes[k] = colliders[k].bounds)).Value; }
             var bodies = colliders.Select(c => c.attachedRigidbody).ToArray();
             var now = new Dictionary<(int, int), Contact>();
             for (var i = 0; i < colliders.Count; i++)
             {
-                for (var j = i + 1; j < colliders.Count; j++)
+                if (bodies[i] == null) continue;
+                for (var j = 0; j < colliders.Count; j++)
                 {
+                    if (j == i || (bodies[j] != null && j < i)) continue;
                     Collider a = colliders[i], b = colliders[j];
                     Rigidbody ra = bodies[i], rb = bodies[j];
-                    if (a.gameObject == b.gameObject || (ra == null && rb == null) || (ra != null && ra == rb)) continue;
+                    if (a.gameObject == b.gameObject || ra == rb) continue;
                     var trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
                     var key = Key(a, b);
-                    if (ignored.ContainsKey(key) || !boxes[i].Intersects(boxes[j])) continue;
+                    if (ignored.ContainsKey(key) || !Box(i).Intersects(Box(j))) continue;
                     now[key] = new Contact { a = a, b = b, trigger = trigger };
                 }
             }
