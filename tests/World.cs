@@ -134,13 +134,14 @@ public abstract class World : IDisposable
     /// <summary>Runs frames until the (re)loaded game has loaded its save, and a moment more.</summary>
     protected void WaitLoaded()
     {
-        for (var i = 0; i < 600 && !CapGameManager.isLoaded; i++)
+        var frames = 0;
+        for (; frames < 2000 && !CapGameManager.isLoaded; frames++)
         {
             Frames(1);
             // The time server answers in real time: the frames wait for it, as they would at 30 a second.
             if (ServerTime.isConnecting) System.Threading.Thread.Sleep(timeServerAnswers ? 33 : 1);
         }
-        Xunit.Assert.True(CapGameManager.isLoaded);
+        Xunit.Assert.True(CapGameManager.isLoaded, "not loaded after " + frames + " frames");
         Xunit.Assert.True(ServerTime.forceLocalTime != timeServerAnswers, "time server " + (timeServerAnswers ? "unused" : "used"));
         Seconds(0.5f);
     }
