@@ -32,7 +32,7 @@ public static partial class Scenes
 
     static void BuildMain()
     {
-        var uiCamera = Node<Camera>("UI Camera", null, 0, 0, -10);
+        var uiCamera = Node<Camera>("UICamera", null, 0, 0, -10);
         uiCamera.tag = "MainCamera";
         uiCamera.orthographic = true;
         uiCamera.orthographicSize = 5;
@@ -51,6 +51,8 @@ public static partial class Scenes
         Node<FpsCounter>("FpsCounter", null).show = false;
         Node<AudioSource>("Music", null).gameObject.AddComponent<MusicManager>();
 
+        // The battle manager comes first, so each frame it updates before the game manager rebuilds the overlay list.
+        var battle = Node<BattleManager>("BattleManager", null);
         var managerObject = Node("GameManager", null);
         var game = managerObject.AddComponent<CapGameManager>();
         var view = managerObject.AddComponent<ViewManager>();
@@ -66,6 +68,7 @@ public static partial class Scenes
         BuildPanels(view);
         BuildOverlays(game, view);
         BuildTemplates(game);
+        BuildBattle(battle, game, view, cityCamera, uiCamera.transform);
 
         view.mainCamera = cityCamera;
         view.uiCamera = uiCamera;
@@ -85,6 +88,7 @@ public static partial class Scenes
                 var colors = new Color[EnterpriseCount];
                 for (var i = 0; i < colors.Length; i++) colors[i] = Color.Lerp(Color.green, Color.yellow, i / 9f);
                 building.AddComponent<ColorSwitcher>().colorSwitchSets = new[] { new ColorSwitcher.ColorSwitchSet { colorArray = colors } };
+                MakeSettlement(building, height);
                 return building;
             });
         }

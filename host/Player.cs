@@ -136,7 +136,8 @@ public class Player
             if (!string.IsNullOrEmpty(text)) lines.Add(PathOf(go.transform) + ": " + text.Replace("\n", " / "));
         }
         lines.AddRange(Engine.guiDrawn.Select(d => "gui " + d));
-        var buttons = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b is ButtonIn3D || b is Button2D).Select(b => b.name).Distinct();
+        var buttons = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+            .Where(b => b is Button2D || (b is ButtonIn3D && b.GetComponent<Collider>() != null && b.GetComponent<Collider>().enabled)).Select(b => b.name).Distinct();
         lines.Add("buttons: " + string.Join(", ", buttons));
         if (Engine.activityIndicatorOn) lines.Add("(activity indicator)");
         return string.Join(Environment.NewLine, lines) + Environment.NewLine;

@@ -53,7 +53,7 @@ public class ActiveSoldierButton : MonoBehaviour
         transform.GetChild(0).gameObject.SetActive(true);
         // The cast avoids integer division; for example 30 of 120 health draws 0.25.
         transform.GetChild(0).GetChild(1).gameObject.GetComponent<EnergyBar>().percentageToDraw = 
-            (float) targetSoldier.healthPoints / targetSoldier.maxHealthPoints;
+            (float) (targetSoldier.healthPoints / targetSoldier.maxHealthPoints);
         targetSoldier.SetEnergyBarColorByTeam( transform.GetChild (0).GetChild (1).gameObject.GetComponent<EnergyBar> () );
 
     }

@@ -241,7 +241,7 @@ public class BattleManager : MonoBehaviour {
         BattleTowerSite[] sites = FindObjectsOfType<BattleTowerSite>();
         List<BattleTowerSite> waypointSites = new List<BattleTowerSite>();
         foreach (BattleTowerSite s in sites) {
-            if (s.type == BattleTowerSite.Type.Waypoint)
+            if (s.type == BattleTower.Type.Waypoint)
                 waypointSites.Add(s);
         }
         waypoints = waypointSites.ToArray();
@@ -326,7 +326,7 @@ public class BattleManager : MonoBehaviour {
         }
     }
 
-    public void AssembleForBattle(Settlement playerSettlement, Settlement enemySettlement, BattleTower playerTarget, bool isEnemyAttack) {
+    public void AssembleForBattle(Settlement playerSettlement, Settlement enemySettlement, BattleTower playerTarget, bool isEnemyAttack = false) {
         List<BattleTower> playerTowerList = new List<BattleTower>();
         List<BattleTower> enemyTowerList = new List<BattleTower>();
 
@@ -438,7 +438,7 @@ public class BattleManager : MonoBehaviour {
 
         foreach (BattleTower tower in playerTowerArray) {
             foreach (SpawnArea spawn in tower.spawnAreas) {
-                if (spawn.type == SpawnArea.Type.HandToHand) {
+                if (spawn.type == SpawnArea.Type.Ground) {
                     playerGroundSpawns.Add(spawn);
                 } else if (spawn.type == SpawnArea.Type.Archer) {
                     playerArcherSpawns.Add(spawn);
@@ -450,7 +450,7 @@ public class BattleManager : MonoBehaviour {
 
         foreach (BattleTower tower in enemyTowerArray) {
             foreach (SpawnArea spawn in tower.spawnAreas) {
-                if (spawn.type == SpawnArea.Type.HandToHand) {
+                if (spawn.type == SpawnArea.Type.Ground) {
                     enemyGroundSpawns.Add(spawn);
                 } else if (spawn.type == SpawnArea.Type.Archer) {
                     enemyArcherSpawns.Add(spawn);
@@ -1038,7 +1038,7 @@ public class BattleManager : MonoBehaviour {
 
         if (!isBattleUnderway) {
             // show civilians
-            if (CapGameManager.instance && ViewManager.instance.GetMode() != ViewMode.BattleView) {
+            if (CapGameManager.instance && ViewManager.instance.GetMode() != ViewManager.Mode.ExternalViewManager) {
                 CivilianManager.ShowAllCivilians();
             }
 

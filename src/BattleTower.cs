@@ -897,5 +897,6 @@ public class BattleTower : DamageableObject
         ArcherTower = 1,
         WizardTower = 2,
         Barracks = 3,
+        Waypoint = 4,
     }
 }

@@ -256,7 +256,7 @@ public class BattleTowerSite : MonoBehaviour
 	/// Only player barracks count that are occupied, active and at full health; a damaged barracks
 	/// is left out.
 	/// </summary>
-	public static int GetActiveBarrackCount( bool countPlayerOnly )
+	public static int GetActiveBarrackCount( bool countPlayerOnly = true )
 	{
 		int count = 0;
 

@@ -46,7 +46,7 @@ public class CompetitorTests : World
         Assert.True(Target.Buyout());
         Competitor.IncrementTarget();
         Frames(1);
-        Assert.False(Player.Find("Competitor"));
+        Assert.False(ViewManager.instance.cityCompetitorOutput.enabled);
         Seconds(8.5f);
         Assert.True(CapGameManager.instance.lastCompetitorDefeatedOverlay.activeInHierarchy);
     }

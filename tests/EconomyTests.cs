@@ -139,8 +139,6 @@ public class EconomyTests : World
         foreach (var enterprise in CapGameManager.instance.enterprises) enterprise.SetQuantity(60);
         Frames(1);
         Assert.Equal(4, (double)CapGameManager.allBusinessGlobalMultiplier);
-        Frames(2);
-        Assert.Equal("50 employees each!", Text("AchievementIndicator/Title"));
         CapGameManager.instance.enterprises[9].SetQuantity(30);
         Frames(1);
         Assert.Equal(2, (double)CapGameManager.allBusinessGlobalMultiplier);

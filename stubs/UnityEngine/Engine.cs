@@ -54,11 +54,28 @@ namespace UnityEngine.Internal
 
         internal static IEnumerable<GameObject> Roots() { return AllGameObjects().Where(g => g.transform.parent == null); }
 
+        /// <summary>The components of scene objects by their type, for FindObjectsOfType.</summary>
+        static readonly Dictionary<Type, List<Component>> componentsByType = new Dictionary<Type, List<Component>>();
+
+        internal static void RegisterComponent(Component c)
+        {
+            if (!componentsByType.TryGetValue(c.GetType(), out var list)) componentsByType[c.GetType()] = list = new List<Component>();
+            list.Add(c);
+            if (c is MonoBehaviour mb) liveBehaviours.Add(mb);
+        }
+
         internal static IEnumerable<Object> FindObjectsOfType(Type type)
         {
-            var active = AllGameObjects().Where(g => g.activeInHierarchy);
-            if (type == typeof(GameObject)) return active.Cast<Object>().ToList();
-            return active.SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).Cast<Object>().ToList();
+            var found = new List<Object>();
+            if (type == typeof(GameObject))
+            {
+                foreach (var g in gameObjects) if (!g.destroyed && g.activeInHierarchy) found.Add(g);
+                return found;
+            }
+            foreach (var pair in componentsByType)
+                if (type.IsAssignableFrom(pair.Key))
+                    foreach (var c in pair.Value) if (!c.destroyed && c.owner.activeInHierarchy) found.Add(c);
+            return found;
         }
 
         static IEnumerable<GameObject> Hierarchy(GameObject go)
@@ -118,14 +135,10 @@ namespace UnityEngine.Internal
             foreach (var b in Behaviours()) if (b.owner.activeInHierarchy) Invoke(b, name, arg, arg != null);
         }
 
-        static List<MonoBehaviour> Behaviours()
-        {
-            var list = new List<MonoBehaviour>();
-            foreach (var g in gameObjects)
-                if (!g.destroyed && !g.isAsset)
-                    foreach (var c in g.components) if (c is MonoBehaviour mb && !c.destroyed) list.Add(mb);
-            return list;
-        }
+        /// <summary>Every behaviour on a scene object, in the order they were added.</summary>
+        internal static readonly List<MonoBehaviour> liveBehaviours = new List<MonoBehaviour>();
+
+        static List<MonoBehaviour> Behaviours() { return new List<MonoBehaviour>(liveBehaviours); }
 
         // ---- lifecycle ----
 
@@ -142,6 +155,7 @@ namespace UnityEngine.Internal
             if (!c.awakeCalled)
             {
                 c.awakeCalled = true;
+                FillSerializedNulls(c);
                 Message(c, "Awake");
             }
             if (c is Behaviour b && b.enabled && !c.destroyed && c.owner.activeInHierarchy) Message(c, "OnEnable");
@@ -223,6 +237,9 @@ namespace UnityEngine.Internal
             var due = pendingDestroy.Where(p => p.Value <= time).ToList();
             foreach (var p in due) pendingDestroy.Remove(p);
             foreach (var p in due) DestroyNow(p.Key);
+            if (due.Count == 0) return;
+            liveBehaviours.RemoveAll(b => b.destroyed);
+            foreach (var list in componentsByType.Values) list.RemoveAll(c => c.destroyed);
         }
 
         public static void DestroyNow(Object obj)
@@ -335,6 +352,18 @@ namespace UnityEngine.Internal
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.Assembly == typeof(Engine).Assembly) return t.IsValueType;
             return t.IsSerializable && t.Assembly != typeof(object).Assembly;
+        }
+
+        /// <summary>As Unity's serializer leaves them: a serialized array, list, string or plain class is never null.</summary>
+        static void FillSerializedNulls(Component c)
+        {
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(f, false) || f.GetValue(c) != null || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    var type = f.FieldType;
+                    f.SetValue(c, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : type == typeof(string) ? string.Empty : Activator.CreateInstance(type));
+                }
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map)
@@ -564,6 +593,8 @@ namespace UnityEngine.Internal
         {
             foreach (var root in gameObjects.Where(g => g.transform.parent == null && !g.destroyed).ToList()) DestroyNow(root);
             gameObjects.Clear();
+            liveBehaviours.Clear();
+            componentsByType.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
             pendingAwake.Clear();

@@ -106,6 +106,7 @@ namespace UnityEngine
             c.owner = this;
             c.name = name;
             components.Add(c);
+            if (!isAsset) Engine.RegisterComponent(c);
             return c;
         }
 
