@@ -66,6 +66,7 @@ public static partial class Scenes
         BuildPanels(view);
         BuildOverlays(game, view);
         BuildTemplates(game);
+        BuildPlatform();
 
         view.mainCamera = cityCamera;
         view.uiCamera = uiCamera;

@@ -72,6 +72,7 @@ public class Kongregate : MonoBehaviour
 		Debug.Log("Awake kongregate");
 		DontDestroyOnLoad(this.gameObject);
 		_instance = this;
+		if (Application.isWebPlayer || Application.platform == RuntimePlatform.WebGLPlayer) InitializeKongregateAPI();
 	}
 	
 	void Update()
@@ -251,6 +252,7 @@ public class Kongregate : MonoBehaviour
 	public static void SubmitStatistic(string stat, int val)
 	{
 		if (instance.isApiLoaded) {
+			Application.ExternalEval("kongregate.stats.submit('" + stat + "', " + val + ");");
 		}
 	}
 }

@@ -38,6 +38,7 @@ namespace CodeStage.AntiCheat.Detectors
             stopwatch.Start();
             lastStopwatchSeconds = stopwatch.Elapsed.TotalSeconds;
             lastWallTicks = DateTime.UtcNow.Ticks;
+            UnityEngine.Internal.Engine.FrameTick -= OnFrame;
             UnityEngine.Internal.Engine.FrameTick += OnFrame;
         }
 
