@@ -69,6 +69,7 @@ public static partial class Scenes
         BuildOverlays(game, view);
         BuildTemplates(game);
         BuildBattle(battle, game, view, cityCamera, uiCamera.transform);
+        BuildPlatform();
 
         view.mainCamera = cityCamera;
         view.uiCamera = uiCamera;
