@@ -118,6 +118,9 @@ namespace UnityEngine.Internal
             foreach (var b in Behaviours()) if (b.owner.activeInHierarchy) Invoke(b, name, arg, arg != null);
         }
 
+        /// <summary>The behaviours that run as a pass begins: one activated or enabled during the pass waits for the next, as in Unity.</summary>
+        static List<MonoBehaviour> Running() { return Behaviours().Where(b => b.isActiveAndEnabled && b.startCalled).ToList(); }
+
         static List<MonoBehaviour> Behaviours()
         {
             var list = new List<MonoBehaviour>();
@@ -529,11 +532,11 @@ namespace UnityEngine.Internal
                 finally { inFixedStep = false; }
             }
             RunStarts();
-            foreach (var b in Behaviours()) if (b.isActiveAndEnabled && b.startCalled) Message(b, "Update");
+            foreach (var b in Running()) if (b.isActiveAndEnabled) Message(b, "Update");
             ResumeCoroutines(ReadyAfterUpdate);
-            foreach (var b in Behaviours()) if (b.isActiveAndEnabled && b.startCalled) Message(b, "LateUpdate");
+            foreach (var b in Running()) if (b.isActiveAndEnabled) Message(b, "LateUpdate");
             guiBegin?.Invoke();
-            foreach (var b in Behaviours()) if (b.isActiveAndEnabled && b.startCalled) Message(b, "OnGUI");
+            foreach (var b in Running()) if (b.isActiveAndEnabled) Message(b, "OnGUI");
             guiEnd?.Invoke();
             ResumeCoroutines(c => c.waitFor is WaitForEndOfFrame);
             RunDestroys();
