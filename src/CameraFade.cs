@@ -165,9 +165,8 @@ public class CameraFade : MonoBehaviour
     }
 
     /// <summary>
-    /// A duration of 0 or less sets the colour at once and never sets hasFinishedFade, so OnGUI
-    /// then steps by a zero delta until the gap is within one step. A null callback keeps the
-    /// previous one.
+    /// A duration of 0 or less sets the colour at once and ends the fade there. A null callback
+    /// keeps the previous one.
     /// </summary>
     public static void StartAlphaFade(Color newScreenOverlayColor, bool isFadeIn, float fadeDuration, float fadeDelay = -1, System.Action OnFadeFinish = null)
     {
@@ -176,7 +175,9 @@ public class CameraFade : MonoBehaviour
 
         if (fadeDuration <= 0)
         {
+            instance.targetScreenOverlayColor = newScreenOverlayColor;
             SetScreenOverlayColor(newScreenOverlayColor);
+            hasFinishedFade = true;
         }
         else
         {
