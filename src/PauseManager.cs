@@ -24,13 +24,29 @@ public class PauseManager : MonoBehaviour
 		pauseButton.gameObject.SetActive(false);
 	}
 
-	void OnApplicationFocus(bool isLostFocus)
+	void OnApplicationFocus(bool hasFocus)
 	{
 		// Skips the call that can arrive before the first frame, while Time.time is still 0.
-		if (isLostFocus && Time.time>0)
+		if (!hasFocus && Time.time>0)
 		{
 			DoPause();
 		}
+	}
+	
+	// The exit confirmation (ExitConfirmationManager on this object) pauses while it shows.
+	void ExitConfirmationShow()
+	{
+		DoPause();
+	}
+
+	void ExitConfirmationResume()
+	{
+		DoUnpause();
+	}
+
+	void ExitConfirmationExitScene()
+	{
+		DoUnpause();
 	}
 	
 	public static void DoUnpause()
