@@ -13,6 +13,7 @@ public static partial class Scenes
     {
         Engine.RegisterScene(Main, BuildMain);
         RegisterMainPrefabs();
+        RegisterFlowPrefabs();
     }
 
     // ---- building blocks ----
