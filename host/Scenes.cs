@@ -14,6 +14,7 @@ public static partial class Scenes
         Engine.RegisterScene(Main, BuildMain);
         RegisterMainPrefabs();
         RegisterBattlePrefabs();
+        RegisterFlowPrefabs();
     }
 
     // ---- building blocks ----
