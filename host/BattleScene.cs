@@ -167,7 +167,9 @@ public static partial class Scenes
         site.uniqueID = id;
         site.type = type;
         site.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Mat("Site");
-        site.gameObject.AddComponent<BoxCollider>().size = new Vector3(3, 0.5f, 3);
+        var box = site.gameObject.AddComponent<BoxCollider>();
+        box.size = new Vector3(3, 4, 3);
+        box.center = new Vector3(0, 2, 0);
         site.gameObject.AddComponent<ButtonIn3D>();
         if (prefab != null) site.prefabToInstallAtLoad = ((GameObject)Resources.Load("BattleTowers/" + prefab)).GetComponent<BattleTower>();
         return site;
@@ -183,7 +185,7 @@ public static partial class Scenes
         return root;
     }
 
-    static void BuildBattle(BattleManager battle, CapGameManager game, ViewManager view, Camera cityCamera, Transform uiCamera)
+    static void BuildBattle(BattleManager battle, BattleViewManager battleView, CapGameManager game, ViewManager view, Camera cityCamera, Transform uiCamera)
     {
         var background = uiCamera.gameObject.AddComponent<GradientBackground>();
         for (var i = 0; i < 3; i++) Quad("Band" + i, uiCamera, 0, 4 - i * 4, 14, 4, false).transform.localPosition = new Vector3(0, 3.3f - i * 3.3f, 50);
@@ -196,10 +198,11 @@ public static partial class Scenes
         var playerBase = Node("PlayerBase", null, CityX, 0, 0);
         playerBase.tag = "Player";
         foreach (var site in game.buildingSites) site.transform.parent = playerBase.transform;
-        Site(playerBase.transform, 1, BattleTower.Type.ArcherTower, 6, -8, "Player");
-        Site(playerBase.transform, 2, BattleTower.Type.WizardTower, 18, -8, "Player");
-        Site(playerBase.transform, 3, BattleTower.Type.Barracks, 30, -8, "Player");
-        Site(playerBase.transform, 4, BattleTower.Type.Gate, 42, -8, "Player");
+        Site(playerBase.transform, 1, BattleTower.Type.ArcherTower, 6, 24, "Player");
+        Site(playerBase.transform, 2, BattleTower.Type.WizardTower, 18, 24, "Player");
+        Site(playerBase.transform, 3, BattleTower.Type.Barracks, 30, 24, "Player");
+        Site(playerBase.transform, 4, BattleTower.Type.Gate, 42, 24, "Player");
+        foreach (var site in AltaNix.Utilities.FindChildrenOfType<BattleTowerSite>(playerBase)) site.GetComponent<ButtonIn3D>().inputCamera = cityCamera;
 
         var go = battle.gameObject;
         var timer = go.AddComponent<EnemyAttackTimer>();
@@ -246,7 +249,6 @@ public static partial class Scenes
         battle.iapUpgradePrefab = Engine.Asset(() => StoreItem(null, "UpgradeStoreItem", 0, "Upgrade Pack", "Unlocks one upgrade", "upgrade").gameObject).GetComponent<PurchaseItem>();
         battle.battleUnitsOverlay = BattleUnits(overlay);
 
-        var battleView = Node<BattleViewManager>("BattleViewManager", null);
         battleView.battleCamera = cityCamera;
         battleView.directionalLight = light;
         battleView.uiObjects = new[] { game.upgradesButton.transform.parent.gameObject };

@@ -51,8 +51,10 @@ public static partial class Scenes
         Node<FpsCounter>("FpsCounter", null).show = false;
         Node<AudioSource>("Music", null).gameObject.AddComponent<MusicManager>();
 
-        // The battle manager comes first, so each frame it updates before the game manager rebuilds the overlay list.
+        // The battle parts come first, so each frame they update before the game manager rebuilds the overlay list
+        // and before the view manager reads the view button.
         var battle = Node<BattleManager>("BattleManager", null);
+        var battleView = Node<BattleViewManager>("BattleViewManager", null);
         var managerObject = Node("GameManager", null);
         var game = managerObject.AddComponent<CapGameManager>();
         var view = managerObject.AddComponent<ViewManager>();
@@ -68,12 +70,14 @@ public static partial class Scenes
         BuildPanels(view);
         BuildOverlays(game, view);
         BuildTemplates(game);
-        BuildBattle(battle, game, view, cityCamera, uiCamera.transform);
+        BuildBattle(battle, battleView, game, view, cityCamera, uiCamera.transform);
         BuildPlatform();
 
         view.mainCamera = cityCamera;
         view.uiCamera = uiCamera;
         view.supportsAerialFixedMode = true;
+        // The battle view manager drives the view manager itself (its Start, free view and panning).
+        view.enabled = false;
     }
 
     static void BuildCity(CapGameManager game, ViewManager view, Transform city, Camera cityCamera)

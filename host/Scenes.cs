@@ -12,6 +12,8 @@ public static partial class Scenes
     public static void RegisterAll()
     {
         Engine.RegisterScene(Main, BuildMain);
+        // The project's script execution order: the battle view runs after the towers and sites that set it up.
+        Engine.executionOrder[typeof(BattleViewManager)] = 100;
         RegisterMainPrefabs();
         RegisterBattlePrefabs();
         RegisterFlowPrefabs();

@@ -2053,7 +2053,8 @@ public class BattleManager : MonoBehaviour {
         {
             foreach (Soldier soldier in playerSoldierList)
             {
-                soldier.DoImmediateWithdraw();
+                if (soldier.soldierIndex == target)
+                    soldier.DoImmediateWithdraw();
             }
         }
     }

@@ -274,7 +274,7 @@ public class BattleTower : DamageableObject
         }
         else if (isPlayer && !isSettlement && healthPoints < maxHealthPoints)
         {
-            if ((lastDamagedTime == lastDamagedTime) || (Time.time > (lastDamagedTime + 10f)))
+            if (Time.time > (lastDamagedTime + 10f))
             {
                 repairIndicator.GetComponent<Renderer>().material = startingRepairMaterial;
                 repairIndicator.transform.GetChild(0).gameObject.SetActive(true);

@@ -221,3 +221,185 @@ static class Children
 {
     public static T[] GetComponentsInChildren<T>(this GameObject go) where T : Component { return AltaNix.Utilities.FindChildrenOfType<T>(go); }
 }
+
+public class BattleBuildTests : World
+{
+    static BattleManager Battle { get { return BattleManager.instance; } }
+    static BattleTowerSite Site(int id) { return BattleTowerSite.sites.First(s => s.uniqueID == id); }
+
+    void OpenBuildings()
+    {
+        Do("tap BattleUnitsButton");
+        Do("tap BuildingsButton");
+    }
+
+    [Fact]
+    public void ATowerIsPickedPlacedAtASiteAndBuiltWhenConfirmed()
+    {
+        StartMain();
+        CapGameManager.AddMoney(600);
+        OpenBuildings();
+        Assert.Equal("$500", Text("TowerCard(Clone)/Cost"));
+        Do("tap TowerCard(Clone)/BuildButton");
+        Assert.True(Battle.battleViewManager.buildConfirmationOverlay.activeSelf);
+        Frames(1);
+        Do("tap TowerSite2");
+        Assert.Equal("ArcherTower", Site(2).transform.GetChild(0).name);
+        Do("tap TowerSite1");
+        Assert.Equal(0, Site(2).transform.childCount);
+        Do("tap ConfirmBuild");
+        Assert.Equal(100, (double)CapGameManager.money);
+        var tower = Site(1).occupant;
+        Assert.True(tower.isRepairing);
+        Seconds(12);
+        Assert.False(tower.isRepairing);
+        Assert.Equal(tower.maxHealthPoints, tower.healthPoints);
+        Assert.Equal(1000, Battle.GetBuildingCost(tower));
+
+        CapGameManager.AddMoney(1000);
+        OpenBuildings();
+        Do("tap TowerCard(Clone)/BuildButton");
+        Do("tap CancelBuild");
+        Frames(1);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<BattleTower>(), t => t.name == "ArcherTower" && t.isPlayer);
+        Assert.Equal(1100, (double)CapGameManager.money);
+    }
+
+    [Fact]
+    public void ADamagedTowerIsRepairedForMoneyOnceTheFightingHasStopped()
+    {
+        StartMain();
+        var barracks = (BattleTower)BattleTower.LoadInstance(3);
+        barracks.PlaceAtSite(Site(3), false, false);
+        barracks.StartBuild(false);
+        Seconds(11);
+        barracks.ApplyDamage(100);
+        Assert.Equal(5, barracks.healthPoints, 3);
+        Frames(2);
+        Assert.False(Player.Find("RepairIndicator(Clone)"));
+        Seconds(10.5f);
+        Assert.StartsWith("500", Text("RepairIndicator(Clone)/Cost"));
+        CapGameManager.AddMoney(600);
+        Do("tap RepairIndicator(Clone)");
+        Assert.Equal(100, (double)CapGameManager.money, 3);
+        Assert.True(barracks.isRepairing);
+        Seconds(6);
+        Assert.Equal(barracks.maxHealthPoints, barracks.healthPoints);
+    }
+
+    [Fact]
+    public void ABuildingIsRemovedFromItsSite()
+    {
+        StartMain();
+        var barracks = (BattleTower)BattleTower.LoadInstance(3);
+        barracks.PlaceAtSite(Site(3), false, false);
+        barracks.StartBuild(false);
+        Frames(1);
+        OpenBuildings();
+        Do("tap RemoveBuildingsButton");
+        Assert.True(Battle.battleViewManager.removeConfirmationOverlay.activeSelf);
+        Frames(1);
+        Assert.False(Player.Find("RemoveBuilding"));
+        Do("tap TowerSite3");
+        Do("tap RemoveBuilding");
+        Assert.False(Site(3).isOccupied);
+        Assert.False(Battle.battleViewManager.removeConfirmationOverlay.activeSelf);
+    }
+
+    [Fact]
+    public void UpgradesBoughtWithMoneyChangeTheSoldiersAndCanBeTurnedOffAndOn()
+    {
+        StartMain();
+        CapGameManager.AddMoney(6000);
+        Do("tap UpgradesButton");
+        Do("tap SoldierUpgradesButton");
+        Do("tap Sharper Barbarian Weapons/BuyButton");
+        Assert.Equal(1.2, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
+        Assert.Equal(5500, (double)CapGameManager.money);
+
+        Do("tap Sharper Barbarian Weapons/OffButton");
+        Do("tap ConfirmButton");
+        Assert.Equal(1, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
+        Assert.Equal(0, (int)Battle.playerQueues[0].totalAmount);
+        Assert.Equal(5500 + 80 / 2.0 * (1 + 0.5 + 0.25), (double)CapGameManager.money, 6);
+        Do("tap Sharper Barbarian Weapons/OnButton");
+        Do("tap ConfirmButton");
+        Assert.Equal(1.2, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
+
+        Do("tap BuildingUpgradesButton");
+        Assert.False(BuildingUpgrade.IsAutoDeployPurchased(0));
+        Do("tap Auto Deploy Barbarians/BuyButton");
+        Assert.True(BuildingUpgrade.IsAutoDeployPurchased(0));
+    }
+
+    [Fact]
+    public void TurningAnUpgradeOffWithdrawsOnlyTheSoldiersOfItsType()
+    {
+        StartMain();
+        Battle.playerQueues[1].Unlock();
+        Battle.playerQueues[1].totalAmount = 2;
+        PurchaseableUpgrade.upgradeList.First(u => u.name == "Tougher Barbarian Armor").Buy(false);
+        Do("tap AttackButton(Clone)");
+        Do("key Q");
+        Do("key W");
+        Seconds(2);
+        Do("tap UpgradesButton");
+        Do("tap SoldierUpgradesButton");
+        Do("tap Tougher Barbarian Armor/OffButton");
+        Do("tap ConfirmButton");
+        Frames(1);
+        var soldiers = UnityEngine.Object.FindObjectsOfType<Soldier>().Where(s => s.enabled && s.isPlayer).ToArray();
+        Assert.Equal(new[] { "ArcherSoldier(Clone)" }, soldiers.Select(s => s.name));
+    }
+
+    [Fact]
+    public void AnUpgradeTheMoneyDoesNotReachIsOfferedInTheStoreAndStaysUnpaid()
+    {
+        StartMain();
+        Do("tap UpgradesButton");
+        Do("tap BuildingUpgradesButton");
+        Do("tap Auto Deploy Barbarians/Building Upgrade/BuyButton");
+        Assert.Contains(Battle.buildingIapID, Unibiller.requestedPurchases);
+        Frames(2);
+        Assert.False(BuildingUpgrade.IsAutoDeployPurchased(0));
+        // Only the billing service's own completion grants it.
+        Unibiller.RaisePurchaseComplete(new PurchasableItem { Id = Battle.buildingIapID }, "receipt");
+        Assert.True(BuildingUpgrade.IsAutoDeployPurchased(0));
+    }
+
+    [Fact]
+    public void TheUnitsPanelShowsSoldiersBuildingsAndSiegeTabs()
+    {
+        StartMain();
+        Do("tap BattleUnitsButton");
+        Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<SoldierStatsUI>().Length);
+        Assert.Equal("Locked", Text("SoldierCard(Clone)/Locked"));
+        Do("tap BuildingsButton");
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<SoldierStatsUI>());
+        Assert.Equal(new[] { "ArcherTower", "WizardTower", "Barracks", "Gate" }.OrderBy(n => n), UnityEngine.Object.FindObjectsOfType<TextMesh>().Where(t => t.name == "Name" && t.transform.parent.name == "TowerCard(Clone)").Select(t => t.text).OrderBy(n => n));
+        Assert.True(Player.Find("RemoveBuildingsButton"));
+        Do("tap SiegeEquipmentButton");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<TextMesh>(), t => t.text == "Coming Soon!");
+    }
+
+    [Fact]
+    public void TheViewButtonSwitchesOverviewAndBattleViewAndBuildingLooksFromAbove()
+    {
+        StartMain();
+        var follow = ViewManager.instance.mainCamera.GetComponent<CameraFollowSmooth>();
+        Assert.Equal(ViewManager.Mode.FreeMovement, ViewManager.instance.GetMode());
+        Do("tap ViewButton");
+        Assert.Equal(ViewManager.Mode.Overview, ViewManager.instance.GetMode());
+        Assert.False(follow.enabled);
+        Do("tap ViewButton");
+        Assert.Equal(ViewManager.Mode.FreeMovement, ViewManager.instance.GetMode());
+        Assert.True(follow.enabled);
+        var height = follow.heightFromTarget;
+        CapGameManager.AddMoney(600);
+        Do("tap BattleUnitsButton");
+        Do("tap BuildingsButton");
+        Do("tap TowerCard(Clone)/BuildButton");
+        Frames(2);
+        Assert.True(follow.heightFromTarget > height);
+    }
+}

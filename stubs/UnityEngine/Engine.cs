@@ -61,8 +61,18 @@ namespace UnityEngine.Internal
         {
             if (!componentsByType.TryGetValue(c.GetType(), out var list)) componentsByType[c.GetType()] = list = new List<Component>();
             list.Add(c);
-            if (c is MonoBehaviour mb) liveBehaviours.Add(mb);
+            if (!(c is MonoBehaviour mb)) return;
+            // Behaviours run in the project's script execution order, then in the order they were added.
+            var order = ExecutionOrder(mb);
+            var at = liveBehaviours.Count;
+            while (at > 0 && ExecutionOrder(liveBehaviours[at - 1]) > order) at--;
+            liveBehaviours.Insert(at, mb);
         }
+
+        /// <summary>The project's script execution order (Unity's project setting), by script type; 0 for the rest.</summary>
+        public static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+
+        static int ExecutionOrder(MonoBehaviour b) { return executionOrder.TryGetValue(b.GetType(), out var order) ? order : 0; }
 
         internal static IEnumerable<Object> FindObjectsOfType(Type type)
         {
