@@ -42,6 +42,7 @@ public static partial class Scenes
         var cityCamera = Node<Camera>("City Camera", null, CityX + 24, 20, -20);
         var follow = cityCamera.gameObject.AddComponent<CameraFollowSmooth>();
         follow.target = lookAt.transform;
+        follow.followMode = CameraFollowSmooth.FollowMode.TargetAngle;
         cityCamera.gameObject.AddComponent<MoveTo>();
         cityCamera.gameObject.AddComponent<LookAt>();
         cityCamera.gameObject.AddComponent<LerpAngle>();

@@ -207,10 +207,10 @@ public class ViewManager : MonoBehaviour
 
 			selectedLookAtTarget = null;
 			EnterpriseOutput.SetSelected(null);
-			SetViewMode(Mode.FreeMovement);
 			if(mode == Mode.AerialFixed) {
 				freeViewLookatLocation.transform.position = aerialLookatLocation.transform.position;
 			}
+			SetViewMode(Mode.FreeMovement);
 			
 			selectedLookAtTarget=null;
 			isPanning = true;
@@ -339,7 +339,7 @@ public class ViewManager : MonoBehaviour
 	public void ToggleViewMode()
 	{
 		int currMode = (int)mode+1;
-		if(!supportsExternalViewManager && currMode == (int)Mode.FreeMovement)
+		if(!supportsExternalViewManager && currMode == (int)Mode.ExternalViewManager)
 		{
 			currMode++;
 		}
