@@ -23,7 +23,7 @@ public class Flash : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		if (!GetComponent<Renderer>().enabled) {
+		if (GetComponent<Renderer>() && !GetComponent<Renderer>().enabled) {
 			return;
 		}
 		

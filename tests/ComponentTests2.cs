@@ -1,0 +1,387 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Internal;
+using Xunit;
+
+/// <summary>Lists, spinners, scrolling text, colours, fades and flashes, bars, movers, toggles and sounds, the fps counter.</summary>
+public class ComponentTests2 : World
+{
+    static Vector3 ScreenOf(Vector3 world)
+    {
+        var point = Camera.main.WorldToScreenPoint(world);
+        return new Vector3(point.x, point.y, 0);
+    }
+
+    void Press(Vector3 screen)
+    {
+        Engine.MoveMouse(screen);
+        Engine.MouseButton(0, true);
+        Frames(1);
+    }
+
+    void Release()
+    {
+        Engine.MouseButton(0, false);
+        Frames(1);
+    }
+
+    // ---- C5: ScrollingList and ScrollbarWithEvents ----
+
+    [Fact]
+    public void TheOverlayListScrollsByDragWheelAndScrollbarAndTakesItemTaps()
+    {
+        StartMain();
+        Do("tap UpgradesButton");
+        var list = CapGameManager.instance.genericOverlay.GetComponent<GenericOverlay>().scrollingList;
+        var first = list.scrollingItems[0].transform;
+        var top = first.position.y;
+        // A drag up of a tenth of the screen carries the list up; it runs on a little once let go.
+        var grab = ScreenOf(first.position + new Vector3(-5, 0, 0));
+        Press(grab);
+        for (var i = 1; i <= 5; i++)
+        {
+            Engine.MoveMouse(grab + new Vector3(0, Screen.height / 50f * i, 0));
+            Frames(1);
+        }
+        Release();
+        var dragged = first.position.y - top;
+        Assert.InRange(dragged, 0.9f * 0.1f * 12 - 0.01f, 2);
+        Seconds(2);
+        Assert.True(first.position.y - top > dragged);
+        Assert.Null(list.tappedItem);
+
+        // The wheel stops the run at the top, and moves one item a notch.
+        Engine.Axis("Mouse ScrollWheel", 5);
+        Frames(2);
+        Assert.Equal(top, first.position.y, 3);
+        Assert.Equal(1, CapGameManager.instance.overlayScrollBar.value);
+        Engine.Axis("Mouse ScrollWheel", -0.1f);
+        Frames(2);
+        Assert.Equal(top + list.spacing, first.position.y, 3);
+
+        // The scrollbar: while held (the event system's pointer down), its value drives the list.
+        var scrollbar = (ScrollbarWithEvents)CapGameManager.instance.overlayScrollBar;
+        scrollbar.OnPointerDown(new PointerEventData());
+        scrollbar.value = 0;
+        Frames(2);
+        Assert.Equal(top + (list.scrollingItems.Count - 1) * list.spacing, first.position.y, 3);
+        scrollbar.OnPointerUp(new PointerEventData());
+        Engine.Axis("Mouse ScrollWheel", 0.1f);
+        Frames(2);
+        Assert.Equal(1 / 19f, scrollbar.value, 3);
+
+        // A tap on an item names it for the frame after the release.
+        Engine.Axis("Mouse ScrollWheel", 5);
+        Frames(2);
+        var third = list.scrollingItems[2].transform;
+        Press(ScreenOf(third.position + new Vector3(-5, 0, 0)));
+        Release();
+        Assert.Same(third.gameObject, list.tappedItem);
+        Assert.Equal(2, list.tappedItemIndex);
+        Frames(1);
+        Assert.Null(list.tappedItem);
+        Assert.Empty(errors);
+    }
+
+    /// <summary>A list 5 high (top at y 2.5), items one apart, under an orthographic camera.</summary>
+    ScrollingList MakeList(int items)
+    {
+        MakeCamera(new Vector3(0, 0, -10), true);
+        Engine.RegisterPrefab("ScrollForMoreLabel", () => new GameObject("ScrollForMoreLabel"));
+        var list = Make("List", g => g.GetComponent<BoxCollider>().size = new Vector3(8, 5, 0.1f), typeof(BoxCollider), typeof(ScrollingList)).GetComponent<ScrollingList>();
+        list.spacing = 1;
+        list.scrollingItems = new System.Collections.Generic.List<GameObject>();
+        for (var i = 0; i < items; i++) list.Add(Make("Item " + i));
+        Frames(2);
+        return list;
+    }
+
+    [Fact]
+    public void ListItemsAreLaidOutFromTheTopAndHiddenOutsideIt()
+    {
+        var list = MakeList(8);
+        var label = list.transform.Find("ScrollForMoreLabel(Clone)").gameObject;
+        Assert.Equal(new[] { 2f, 1, 0, -1, -2, -3 }, list.scrollingItems.Take(6).Select(i => i.transform.position.y));
+        // Item 5 is too near the bottom (within half a spacing), so it hides, and the label shows there is more.
+        Assert.Equal(new[] { true, true, true, true, true, false, false, false }, list.scrollingItems.Select(i => i.activeSelf));
+        Assert.True(label.activeSelf);
+        list.MoveByItemCount(1);
+        Frames(1);
+        Assert.False(list.scrollingItems[0].activeSelf, "off the top");
+        Assert.True(list.scrollingItems[5].activeSelf);
+        list.MoveByItemCount(100);
+        Frames(1);
+        Assert.Equal(2, list.scrollingItems[7].transform.position.y);
+        Assert.Equal(new[] { 7 }, Enumerable.Range(0, 8).Where(i => list.scrollingItems[i].activeSelf));
+        Assert.False(label.activeSelf);
+        list.MoveByItemCount(-100);
+        Frames(1);
+        Assert.Equal(2, list.scrollingItems[0].transform.position.y);
+        // A list of one can't scroll.
+        list.Clear();
+        list.Add(Make("Only"));
+        Engine.Axis("Mouse ScrollWheel", -0.1f);
+        Frames(1);
+        Assert.Equal(2, list.scrollingItems[0].transform.position.y);
+    }
+
+    [Fact]
+    public void ListTapsAreNamedOnlyForPressesThatStartOnTheListAndDoNotMove()
+    {
+        var list = MakeList(4);
+        Press(ScreenOf(new Vector3(0, 0.2f, 0)));
+        Assert.Same(list.scrollingItems[2], list.heldItem);
+        Release();
+        Assert.Equal(2, list.tappedItemIndex);
+        // A press that starts off the list, then slides onto it, is not the list's.
+        Frames(1);
+        Press(ScreenOf(new Vector3(0, 4, 0)));
+        Engine.MoveMouse(ScreenOf(new Vector3(0, 1, 0)));
+        Frames(1);
+        Assert.Null(list.heldItem);
+        Release();
+        Assert.Null(list.tappedItem);
+        // A press that drags is a scroll, not a tap.
+        Press(ScreenOf(new Vector3(0, 1.5f, 0)));
+        Engine.MoveMouse(ScreenOf(new Vector3(0, 2, 0)));
+        Frames(1);
+        Release();
+        Assert.Null(list.tappedItem);
+    }
+
+    // ---- C6: ScrollingNumberSelection ----
+
+    ScrollingNumberSelection MakeSpinner(int min, int max, int value)
+    {
+        MakeCamera(new Vector3(0, 0, -10), true);
+        var template = Make("Digit", g => { g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null); }, typeof(TextMesh));
+        template.transform.position = new Vector3(0, 100, 0);
+        return Make("Spinner", g =>
+        {
+            var s = g.GetComponent<ScrollingNumberSelection>();
+            s.numberText = template.GetComponent<TextMesh>();
+            s.min = min;
+            s.max = max;
+            s.value = value;
+        }, typeof(BoxCollider), typeof(ScrollingNumberSelection)).GetComponent<ScrollingNumberSelection>();
+    }
+
+    static System.Collections.Generic.IEnumerable<Transform> Below(Transform t)
+    {
+        return t.Cast<Transform>().SelectMany(c => new[] { c }.Concat(Below(c)));
+    }
+
+    static string[] Shown(ScrollingNumberSelection spinner)
+    {
+        return Below(spinner.transform).Select(t => t.GetComponent<TextMesh>()).Where(t => t != null).OrderByDescending(t => t.transform.position.y).Select(t => t.text).ToArray();
+    }
+
+    [Fact]
+    public void TheSpinnerTurnsByDragAndShowsItsNeighbours()
+    {
+        var spinner = MakeSpinner(0, 9, 5);
+        Frames(1);
+        Assert.Equal(new[] { "3", "4", "5", "6", "7" }, Shown(spinner));
+        Assert.Equal(3, spinner.GetComponent<BoxCollider>().size.y);
+        // Dragging up brings the higher numbers to the middle, one and a half numbers for each number's height.
+        Press(ScreenOf(Vector3.zero));
+        for (var i = 1; i <= 10; i++)
+        {
+            Engine.MoveMouse(ScreenOf(new Vector3(0, 0.2f * i, 0)));
+            Frames(1);
+        }
+        Frames(15);
+        Release();
+        Seconds(3);
+        Assert.Equal(8, spinner.value);
+        Assert.Equal(spinner.value.ToString(), Shown(spinner)[2]);
+        Assert.Equal(0, spinner.transform.GetChild(0).GetComponent<TextMesh>().transform.localPosition.y, 2);
+    }
+
+    [Fact]
+    public void TheSpinnerWrapsAroundItsEnds()
+    {
+        var spinner = MakeSpinner(1, 12, 12);
+        Frames(1);
+        Assert.Equal(new[] { "10", "11", "12", "1", "2" }, Shown(spinner));
+        spinner.value = 1;
+        Frames(1);
+        Assert.Equal(new[] { "11", "12", "1", "2", "3" }, Shown(spinner));
+        // Dragging down past 1 gives 12.
+        Press(ScreenOf(Vector3.zero));
+        Engine.MoveMouse(ScreenOf(new Vector3(0, -0.5f, 0)));
+        Frames(15);
+        Release();
+        Seconds(2);
+        Assert.Equal(12, spinner.value);
+    }
+
+    // ---- C7: ScrollingText ----
+
+    [Fact]
+    public void ScrollingTextRollsItsLinesAcrossTheScreenAndStartsOver()
+    {
+        Make("Credits", g =>
+        {
+            var s = g.GetComponent<ScrollingText>();
+            s.textArray = new[] { "Made by", "The Studio" };
+            s.scrollMode = ScrollingText.ScrollMode.Vertical;
+            s.spaceBetweenTextBlocks = 400;
+            s.speed = 400;
+            s.location = 0.5f;
+            s.cycleColor = false;
+        }, typeof(ScrollingText));
+        Frames(1);
+        // Both lines start below the screen.
+        Assert.True(Y(Engine.guiDrawn.First(d => d.Contains("Made by"))) > Screen.height);
+        Seconds(2.5f);
+        Assert.Contains(Engine.guiDrawn, d => d.StartsWith("label \"Made by\""));
+        var y = Y(Engine.guiDrawn.First(d => d.Contains("Made by")));
+        Assert.True(y > 0 && y < Screen.height, "on screen at " + y);
+        Assert.True(Y(Engine.guiDrawn.First(d => d.Contains("The Studio"))) > y, "the second line follows below");
+        Frames(1);
+        Assert.True(Y(Engine.guiDrawn.First(d => d.Contains("Made by"))) < y, "rolling up");
+        // After both blocks and two more spacings it starts over.
+        Seconds(1.5f);
+        Assert.True(Y(Engine.guiDrawn.First(d => d.Contains("Made by"))) > Screen.height);
+    }
+
+    static float Y(string drawn)
+    {
+        var parts = drawn.Substring(drawn.IndexOf(" at (") + 5).TrimEnd(')').Split(',');
+        return float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    // ---- C8: colours, fades and flashes ----
+
+    static GameObject Painted(string name, params string[] materials)
+    {
+        return Make(name, g => g.AddComponent<MeshRenderer>().sharedMaterials = materials.Select(m => new Material((Shader)null) { name = m }).ToArray());
+    }
+
+    static Color ColorOf(GameObject go, int material = 0) { return go.GetComponent<Renderer>().materials[material].color; }
+
+    [Fact]
+    public void ColourSwitchersAndRandomizersColourAnObjectAndItsChildren()
+    {
+        var house = Painted("House", "Wall");
+        var roof = Painted("Roof", "Tiles");
+        roof.transform.parent = house.transform;
+        var sign = Make("Sign", null, typeof(GUITexture));
+        sign.transform.parent = house.transform;
+        var texture = new Texture2D(1, 1) { name = "Brick" };
+        var switcher = house.AddComponent<ColorSwitcher>();
+        switcher.colorSwitchSets = new[] { new ColorSwitcher.ColorSwitchSet { colorArray = new[] { Color.red, Color.green, Color.blue }, textureArray = new Texture[] { null, texture } } };
+        switcher.SwitchColor(1);
+        Assert.Equal(Color.green, ColorOf(house));
+        Assert.Equal(Color.green, ColorOf(roof));
+        Assert.Equal(Color.green, sign.GetComponent<GUITexture>().color);
+        Assert.Same(texture, roof.GetComponent<Renderer>().material.mainTexture);
+        switcher.Increment();
+        switcher.Increment();
+        Assert.Equal(0, switcher.currentColorIndex);
+        Assert.Equal(Color.red, ColorOf(roof));
+
+        // Chosen at start: a forced index, a random one from the set, a random bright colour, a random colour of an array.
+        var forced = Painted("Forced", "Wall");
+        var forcedSwitcher = forced.AddComponent<ColorSwitcher>();
+        forcedSwitcher.colorSwitchSets = switcher.colorSwitchSets;
+        forcedSwitcher.forceColorIndexAtStart = 2;
+        var random = Painted("Random", "Wall");
+        var randomSwitcher = random.AddComponent<ColorSwitcher>();
+        randomSwitcher.colorSwitchSets = switcher.colorSwitchSets;
+        randomSwitcher.randomizeColorAtStart = true;
+        var bright = Painted("Bright", "Wall");
+        bright.AddComponent<ColorRandomizer>();
+        var car = Painted("Car", "Body");
+        var wheel = Painted("Wheel", "Rubber");
+        wheel.transform.parent = car.transform;
+        car.AddComponent<RandomColorFromArray>().colorArray = new[] { Color.yellow, Color.cyan };
+        Frames(1);
+        Assert.Equal(Color.blue, ColorOf(forced));
+        Assert.Contains(ColorOf(random), new[] { Color.red, Color.green, Color.blue });
+        var c = ColorOf(bright);
+        Assert.Equal(1, new Vector3(c.r, c.g, c.b).magnitude, 3);
+        Assert.Contains(ColorOf(car), new[] { Color.yellow, Color.cyan });
+        Assert.Equal(ColorOf(car), ColorOf(wheel));
+    }
+
+    [Fact]
+    public void ColourSetsComeFromADataFileAndColourOnlyTheMaterialsItNames()
+    {
+        var house = Painted("House", "Wall", "Window Glass", "Door");
+        var switcher = house.AddComponent<ColorSwitcher>();
+        switcher.dataFile = "ColorSets/HouseColors";
+        switcher.forceColorIndexAtStart = 1;
+        Frames(1);
+        Assert.Equal(new Color(0, 1, 0), ColorOf(house, 0));
+        Assert.Equal(new Color(0, 1, 0), ColorOf(house, 1));
+        Assert.Equal(Color.white, ColorOf(house, 2));
+        switcher.SwitchColor(0);
+        Assert.Equal(new Color(1, 0, 0), ColorOf(house, 1));
+        // A colour line that isn't one logs an error and gives white.
+        switcher.SwitchColor(3);
+        Assert.Equal(Color.white, ColorOf(house, 0));
+        Assert.Contains(errors, e => e.Contains("parse color error: sky blue"));
+    }
+
+    [Fact]
+    public void FadesAndFlashesChangeAlphaOverTime()
+    {
+        MakeCamera(new Vector3(0, 0, -10), true);
+        var label = Make("Label", g =>
+        {
+            g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            var fade = g.AddComponent<Fade>();
+            fade.StartTime = 1;
+            fade.EndTime = 3;
+            fade.StartColor = Color.white;
+            fade.EndColor = Color.clear;
+            fade.destroyOnFadeComplete = true;
+        }, typeof(TextMesh));
+        var beacon = Painted("Beacon", "Light");
+        beacon.AddComponent<Flash>();
+        var title = Make("Title", g => g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null), typeof(TextMesh), typeof(FlashText));
+        Seconds(1);
+        // The beacon's two-second flash is at full alpha half way through, then fades out.
+        Assert.Equal(1, ColorOf(beacon).a, 1);
+        Seconds(0.5f);
+        Assert.Equal(0.5f, ColorOf(beacon).a, 1);
+        Assert.Equal(0.5f, title.GetComponent<Renderer>().material.color.a, 1);
+        Seconds(0.5f);
+        Assert.Equal(0, ColorOf(beacon).a, 1);
+        Assert.Equal(0.5f, label.GetComponent<TextMesh>().color.a, 1);
+        Seconds(1.5f);
+        Assert.True(label == null, "faded and gone");
+
+        // A slide up on the dimmer's pad lightens the target's tint, down to none; a slide down darkens it to half.
+        var lamp = Painted("Lamp", "Glow");
+        lamp.GetComponent<Renderer>().material.SetColor("_TintColor", new Color(1, 1, 1, 0.25f));
+        var pad = Make("Pad", g => { g.GetComponent<BoxCollider>().size = new Vector3(2, 10, 1); g.GetComponent<FadeOnSlide>().targetObject = lamp; }, typeof(BoxCollider), typeof(ButtonIn3D), typeof(FadeOnSlide));
+        Frames(1);
+        Press(ScreenOf(Vector3.zero));
+        Engine.MoveMouse(ScreenOf(new Vector3(0, 1, 0)));
+        Frames(1);
+        Assert.Equal(0.25f - 76.8f / 384, pad.GetComponent<FadeOnSlide>().GetDimmingValue(), 3);
+        Engine.MoveMouse(ScreenOf(new Vector3(0, 4, 0)));
+        Frames(1);
+        Assert.Equal(0, pad.GetComponent<FadeOnSlide>().GetDimmingValue());
+        Engine.MoveMouse(ScreenOf(new Vector3(0, -4, 0)));
+        Frames(1);
+        Assert.Equal(0.5f, pad.GetComponent<FadeOnSlide>().GetDimmingValue());
+        Release();
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void FlashPulsesAScreenTextureThatHasNoRenderer()
+    {
+        var badge = Make("Badge", g => { g.GetComponent<GUITexture>().color = new Color(1, 1, 1, 0.5f); g.AddComponent<Flash>().softFade = false; }, typeof(GUITexture));
+        Seconds(0.5f);
+        Assert.Equal(1, badge.GetComponent<GUITexture>().color.a);
+        Seconds(1);
+        Assert.Equal(0, badge.GetComponent<GUITexture>().color.a);
+        Assert.Empty(errors);
+    }
+}
