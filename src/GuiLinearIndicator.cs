@@ -51,7 +51,7 @@ public class GuiLinearIndicator : MonoBehaviour {
 		// always has a match.
 		if(direction==IndicatorDirection.LeftToRight)
 		{
-			GUI.BeginGroup(new Rect(x-((1.0f-percentageToDraw)*w), y, percentageToDraw*w, h));
+			GUI.BeginGroup(new Rect(x, y, percentageToDraw*w, h));
 		}
 		else if(direction==IndicatorDirection.RightToLeft)
 		{
@@ -74,7 +74,7 @@ public class GuiLinearIndicator : MonoBehaviour {
 		
 		if(direction==IndicatorDirection.LeftToRight)
 		{
-			GUI.DrawTexture(new Rect((1.0f-percentageToDraw)*w, 0, w, h), indicatorTexture);
+			GUI.DrawTexture(new Rect(0, 0, w, h), indicatorTexture);
 		}	
 		else if(direction==IndicatorDirection.RightToLeft)
 		{

@@ -26,7 +26,7 @@ public class ScrollTexture : MonoBehaviour
 			currentOffset.x = (float)(currentOffset.x % 1.0f);
 			currentOffset.y = (float)(currentOffset.y % 1.0f);
 			GetComponent<Renderer>().material.SetTextureOffset("_MainTex", currentOffset);
-			totalUpdateDelta -= updateInterval;
+			totalUpdateDelta = 0;
 		}
 	}
 }

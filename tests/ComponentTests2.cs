@@ -384,4 +384,217 @@ public class ComponentTests2 : World
         Assert.Equal(0, badge.GetComponent<GUITexture>().color.a);
         Assert.Empty(errors);
     }
+
+    // ---- C9: EnergyBar and GuiLinearIndicator ----
+
+    [Fact]
+    public void EnergyBarsShowTheirLevelByTextureOffsetOrMesh()
+    {
+        var simple = Painted("Health", "Bar");
+        simple.AddComponent<EnergyBar>().percentageToDraw = 0.25f;
+        var meshed = Painted("Fuel", "Bar");
+        meshed.AddComponent<MeshFilter>().mesh.uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 0), new Vector2(1, 1) };
+        var fuel = meshed.AddComponent<EnergyBar>();
+        fuel.useSimpleMode = false;
+        fuel.percentageToDraw = 1.5f;
+        Frames(1);
+        Assert.Equal(new Vector2(0, 0.75f), simple.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
+        Assert.Equal(new[] { -1f, 0, -1, 0 }, meshed.GetComponent<MeshFilter>().mesh.uv.Select(uv => uv.y));
+        fuel.percentageToDraw = 0.4f;
+        Frames(1);
+        Assert.Equal(new[] { -0.4f, 0.6f, -0.4f, 0.6f }, meshed.GetComponent<MeshFilter>().mesh.uv.Select(uv => uv.y));
+    }
+
+    /// <summary>The one texture drawn this frame: x, y, width, height on the screen (top left origin).</summary>
+    static float[] Drawn()
+    {
+        var drawn = Engine.guiDrawn.Single(d => d.StartsWith("texture"));
+        return drawn.Substring(drawn.IndexOf(" at (") + 5).TrimEnd(')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+    }
+
+    [Fact]
+    public void TheScreenBarShowsTheShareItIsGivenFromLeftToRight()
+    {
+        // 512 x 64 at a quarter scale, on a screen 1024 wide (0.8 of 1280): 102.4 x 12.8, at (80, 40).
+        var bar = Make("Bar", g =>
+        {
+            var b = g.GetComponent<GuiLinearIndicator>();
+            b.indicatorTexture = new Texture2D(512, 64) { name = "Bar" };
+            b.offsetX = 100;
+            b.offsetY = 50;
+            b.percentageToDraw = 0.75f;
+        }, typeof(GuiLinearIndicator)).GetComponent<GuiLinearIndicator>();
+        Frames(1);
+        Assert.Equal(new[] { 80, 40, 76.8f, 12.8f }, Drawn());
+        bar.percentageToDraw = 0.25f;
+        Frames(1);
+        Assert.Equal(new[] { 80, 40, 25.6f, 12.8f }, Drawn());
+    }
+
+    [Fact]
+    public void TheScreenBarShowsItsShareFromTheSideItsDirectionStartsAt()
+    {
+        var bar = Make("Bar", g =>
+        {
+            var b = g.GetComponent<GuiLinearIndicator>();
+            b.indicatorTexture = new Texture2D(500, 100) { name = "Bar" };
+            b.textureScale = 1.25f;
+            b.percentageToDraw = 0.2f;
+        }, typeof(GuiLinearIndicator)).GetComponent<GuiLinearIndicator>();
+        // 500 x 100 drawn at (0, 0); a fifth of it shows.
+        var expected = new System.Collections.Generic.Dictionary<GuiLinearIndicator.IndicatorDirection, float[]>
+        {
+            { GuiLinearIndicator.IndicatorDirection.LeftToRight, new float[] { 0, 0, 100, 100 } },
+            { GuiLinearIndicator.IndicatorDirection.RightToLeft, new float[] { 400, 0, 100, 100 } },
+            { GuiLinearIndicator.IndicatorDirection.TopToBottom, new float[] { 0, 0, 500, 20 } },
+            { GuiLinearIndicator.IndicatorDirection.BottomToTop, new float[] { 0, 80, 500, 20 } },
+        };
+        foreach (var pair in expected)
+        {
+            bar.direction = pair.Key;
+            Frames(1);
+            Assert.Equal(pair.Value, Drawn());
+        }
+        // Out of range is held to 0..1.
+        bar.percentageToDraw = 3;
+        Frames(1);
+        Assert.Equal(1, bar.percentageToDraw);
+        Assert.Equal(new float[] { 0, 0, 500, 100 }, Drawn());
+    }
+
+    // ---- C10: movers ----
+
+    [Fact]
+    public void MoversWobbleRideScrollTheirTextureAndSlideUnderTheFinger()
+    {
+        MakeCamera(new Vector3(0, 0, -10), true);
+        var flag = Make("Flag", g => { var w = g.GetComponent<Wobble>(); w.rotationMagnitude = new Vector3(0, 0, 10); w.rotationRate = new Vector3(0, 0, 2); }, typeof(Wobble));
+        var lift = Make("Lift", g => { g.transform.position = new Vector3(5, 0, 0); g.GetComponent<Rigidbody>().isKinematic = true; }, typeof(BoxCollider), typeof(Rigidbody), typeof(Elevator));
+        var river = Painted("River", "Water");
+        river.AddComponent<ScrollTexture>().scrollSpeed = new Vector2(0.1f, -0.2f);
+        var map = Make("Map", null, typeof(TouchSlide), typeof(MoveTo));
+
+        Seconds(Mathf.PI / 4);
+        Assert.Equal(10, flag.transform.localEulerAngles.z, 0);
+        Seconds(Mathf.PI * 3 / 4);
+        Assert.Equal(-10, lift.transform.position.y, 0);
+        Assert.Equal(5, lift.transform.position.x);
+        // The texture moves at its speed, in steps of a twentieth of a second.
+        var offset = river.GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
+        Assert.InRange(offset.x, 0.1f * (Time.time - 0.05f), 0.1f * Time.time + 1e-4f);
+        Assert.InRange(offset.y, -0.2f * Time.time - 2e-4f, -0.2f * (Time.time - 0.05f));
+
+        // A drag right by a tenth of the screen and up by a twentieth slides the map 6 left and 3 back.
+        Engine.MoveMouse(new Vector3(500, 300, 0));
+        Engine.MouseButton(0, true);
+        Frames(2);
+        Engine.MoveMouse(new Vector3(500 + Screen.width / 10f, 300 + Screen.width / 20f, 0));
+        Frames(2);
+        Engine.MouseButton(0, false);
+        Frames(1);
+        Assert.Equal(-6, map.transform.position.x, 3);
+        Assert.Equal(-3, map.transform.position.z, 3);
+        Assert.False(map.GetComponent<MoveTo>().enabled);
+        // It stops at its bounds.
+        Engine.MouseButton(0, true);
+        Frames(2);
+        Engine.MoveMouse(new Vector3(500 + Screen.width, 300, 0));
+        Frames(2);
+        Engine.MouseButton(0, false);
+        Assert.Equal(-10, map.transform.position.x);
+    }
+
+    // ---- C11: toggles and sounds ----
+
+    [Fact]
+    public void TogglesSwitchTheirTextureAndSoundButtonsPlayTheirClipsInTurn()
+    {
+        MakeCamera(new Vector3(0, 0, -10), true);
+        Texture on = new Texture2D(1, 1) { name = "On" }, off = new Texture2D(1, 1) { name = "Off" };
+        var toggle = Make("Toggle", g => { g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null); var t = g.AddComponent<ToggleButton>(); t.onTexture = on; t.offTexture = off; }, typeof(BoxCollider));
+        Frames(1);
+        Assert.Same(on, toggle.GetComponent<Renderer>().material.mainTexture);
+        Do("tap Toggle");
+        Assert.False(toggle.GetComponent<ToggleButton>().isOn);
+        Assert.Same(off, toggle.GetComponent<Renderer>().material.mainTexture);
+
+        AudioClip beep = new AudioClip { name = "Beep" }, boop = new AudioClip { name = "Boop" };
+        var sound = Make("Sound", g =>
+        {
+            g.transform.position = new Vector3(0.2f, 0.2f, 0);
+            g.GetComponent<GUITexture>().pixelInset = new Rect(-20, -20, 40, 40);
+            g.GetComponent<SoundEffectsButton>().audioClipArray = new[] { beep, boop };
+        }, typeof(GUITexture), typeof(AudioSource), typeof(Button2D), typeof(SoundEffectsButton));
+        var source = sound.GetComponent<AudioSource>();
+        Frames(1);
+        Assert.False(source.isPlaying);
+        Do("tap Sound");
+        Assert.Same(beep, source.clip);
+        Assert.True(source.isPlaying);
+        Do("tap Sound");
+        Assert.Same(boop, source.clip);
+        Do("tap Sound");
+        Assert.Same(beep, source.clip);
+
+        // Music: the intro clip, then the loop; and a sound once the object has shown for a couple of frames.
+        var music = Make("Music", g => { g.GetComponent<AudioSource>().clip = new AudioClip { name = "Intro", length = 2 }; g.GetComponent<PlayAudioAfter>().otherClip = boop; }, typeof(AudioSource), typeof(PlayAudioAfter));
+        var chime = Make("Chime", null, typeof(AudioSource), typeof(PlayAudioOnVisible));
+        Frames(2);
+        Assert.False(chime.GetComponent<AudioSource>().isPlaying);
+        Frames(1);
+        Assert.True(chime.GetComponent<AudioSource>().isPlaying);
+        Seconds(1.8f);
+        Assert.Equal("Intro", music.GetComponent<AudioSource>().clip.name);
+        Seconds(0.2f);
+        Assert.Same(boop, music.GetComponent<AudioSource>().clip);
+        Assert.True(music.GetComponent<AudioSource>().loop && music.GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
+    public void TheTiltToggleIsOnlyForDevicesWithATiltSensor()
+    {
+        Texture on = new Texture2D(1, 1) { name = "On" }, off = new Texture2D(1, 1) { name = "Off" };
+        System.Action<GameObject> setup = g =>
+        {
+            g.transform.position = new Vector3(0.8f, 0.8f, 0);
+            g.GetComponent<GUITexture>().pixelInset = new Rect(-20, -20, 40, 40);
+            g.GetComponent<TiltToggleButton>().onTexture = on;
+            g.GetComponent<TiltToggleButton>().offTexture = off;
+        };
+        var desk = Make("Tilt", setup, typeof(GUITexture), typeof(Button2D), typeof(TiltToggleButton));
+        Frames(1);
+        Assert.False(desk.activeSelf);
+
+        Engine.platform = RuntimePlatform.Android;
+        var phone = Make("Tilt", setup, typeof(GUITexture), typeof(Button2D), typeof(TiltToggleButton));
+        Frames(1);
+        Assert.True(TiltToggleButton.isTiltEnabled);
+        Do("tap Tilt");
+        Assert.False(TiltToggleButton.isTiltEnabled);
+        Assert.Same(off, phone.GetComponent<GUITexture>().texture);
+        // The next scene's button keeps the setting.
+        Object.Destroy(phone);
+        Make("Tilt", setup, typeof(GUITexture), typeof(Button2D), typeof(TiltToggleButton));
+        Frames(2);
+        Assert.False(TiltToggleButton.isTiltEnabled);
+        Do("tap Tilt");
+        Assert.True(TiltToggleButton.isTiltEnabled);
+    }
+
+    // ---- C12: FpsCounter ----
+
+    [Fact]
+    public void TheFpsCounterCountsFramesEachSecondAndF1ShowsIt()
+    {
+        // A real clock at 0.09 s a frame: each window just over a second is 12 frames.
+        Engine.realtimeClock = () => Time.frameCount * 0.09;
+        Make("Fps", g => g.GetComponent<FpsCounter>().show = false, typeof(FpsCounter));
+        Frames(1);
+        Assert.Equal(30, FpsCounter.fps);
+        Assert.Empty(Engine.guiDrawn);
+        Frames(24);
+        Assert.Equal(12, FpsCounter.fps);
+        Do("key F1");
+        Assert.Contains(Engine.guiDrawn, d => d.StartsWith("label \"FPS : 012\" at (0, 0,"));
+    }
 }
