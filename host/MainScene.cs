@@ -93,7 +93,7 @@ public static partial class Scenes
         game.competitorSites = new GameObject[EnterpriseCount];
         for (var i = 0; i < EnterpriseCount; i++)
         {
-            game.buildingSites[i] = Node("Site " + (i + 1), city, (i % 5) * 12, 0, (i / 5) * 12);
+            game.buildingSites[i] = Node("BuildingSite" + (i + 1), city, (i % 5) * 12, 0, (i / 5) * 12);
             game.buildingSites[i].tag = "Player";
             game.competitorSites[i] = Node("CompetitorSite " + (i + 1), city, (i % 5) * 12, 0, 40 + (i / 5) * 12);
         }

@@ -116,6 +116,7 @@ public class CivilianManager : MonoBehaviour {
 		if (FpsCounter.fps < fpsToMaintain) {
 			isHiddenForPerformance = true;
 			HideCivilians();
+			isHiding = false;
 		}
 		else if (isHiddenForPerformance && FpsCounter.fps > fpsToMaintain + 10) {
 			// The performance flag stays set while hidden explicitly, so showing later still waits

@@ -205,7 +205,7 @@ namespace UnityEngine.Internal
         {
             foreach (var b in Behaviours())
             {
-                if (b.startCalled || !b.awakeCalled || !b.isActiveAndEnabled) continue;
+                if (b.startCalled || !b.awakeCalled || !b.isActiveAndEnabled || DestroyDue(b)) continue;
                 b.startCalled = true;
                 Message(b, "Start");
             }
@@ -216,6 +216,12 @@ namespace UnityEngine.Internal
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             pendingDestroy.Add(new KeyValuePair<Object, float>(obj, time + delay));
+        }
+
+        /// <summary>A component (or its object) that Destroy removes at the end of this frame gets no Start.</summary>
+        static bool DestroyDue(Component c)
+        {
+            return pendingDestroy.Any(p => p.Value <= time && (ReferenceEquals(p.Key, c) || ReferenceEquals(p.Key, c.owner)));
         }
 
         static void RunDestroys()
