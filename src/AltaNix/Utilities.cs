@@ -148,7 +148,7 @@ namespace AltaNix
                 textMesh.text = textMesh.text.Substring(0, charLimit);
                 if(textMesh.text[textMesh.text.Length - 1] == ' ')
                 {
-                    textMesh.text.Remove(textMesh.text.Length - 2);
+                    textMesh.text = textMesh.text.Remove(textMesh.text.Length - 1);
                 }
                 textMesh.text += "...";
                 }
