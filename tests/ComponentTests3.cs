@@ -3,19 +3,9 @@ using UnityEngine;
 using UnityEngine.Internal;
 using Xunit;
 
-/// <summary>Clones and pools, stickers, civilians, gates, effects, colliders and taps, text helpers and data readers.</summary>
+/// <summary>Clones, tiles, spawns and prefab choice, stickers, civilians.</summary>
 public class ComponentTests3 : World
 {
-    static GameObject Body(string name, Vector3 position, bool trigger = false)
-    {
-        return Make(name, g =>
-        {
-            g.transform.position = position;
-            g.GetComponent<BoxCollider>().isTrigger = trigger;
-            g.GetComponent<Rigidbody>().useGravity = false;
-        }, typeof(BoxCollider), typeof(Rigidbody));
-    }
-
     // ---- C13: clones, tiles, spawns, prefab choice ----
 
     [Fact]
