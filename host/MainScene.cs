@@ -42,6 +42,7 @@ public static partial class Scenes
         var cityCamera = Node<Camera>("City Camera", null, CityX + 24, 20, -20);
         var follow = cityCamera.gameObject.AddComponent<CameraFollowSmooth>();
         follow.target = lookAt.transform;
+        follow.followMode = CameraFollowSmooth.FollowMode.TargetAngle;
         cityCamera.gameObject.AddComponent<MoveTo>();
         cityCamera.gameObject.AddComponent<LookAt>();
         cityCamera.gameObject.AddComponent<LerpAngle>();
@@ -101,7 +102,7 @@ public static partial class Scenes
         game.competitorSites = new GameObject[EnterpriseCount];
         for (var i = 0; i < EnterpriseCount; i++)
         {
-            game.buildingSites[i] = Node("Site " + (i + 1), city, (i % 5) * 12, 0, (i / 5) * 12);
+            game.buildingSites[i] = Node("BuildingSite" + (i + 1), city, (i % 5) * 12, 0, (i / 5) * 12);
             game.buildingSites[i].tag = "Player";
             game.competitorSites[i] = Node("CompetitorSite " + (i + 1), city, (i % 5) * 12, 0, 40 + (i / 5) * 12);
         }
