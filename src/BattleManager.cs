@@ -1038,7 +1038,7 @@ public class BattleManager : MonoBehaviour {
 
         if (!isBattleUnderway) {
             // show civilians
-            if (CapGameManager.instance && ViewManager.instance.GetMode() != ViewManager.Mode.ExternalViewManager) {
+            if (CapGameManager.instance && ViewManager.instance.GetMode() != ViewManager.Mode.Overview) {
                 CivilianManager.ShowAllCivilians();
             }
 

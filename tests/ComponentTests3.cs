@@ -238,6 +238,8 @@ public class ComponentTests3 : World
     public void CiviliansHideAndShowAllTogetherAndForTheFrameRate()
     {
         StartMain();
+        // Out of battle the battle manager shows them every frame, so it is left out here.
+        Object.FindObjectOfType<BattleManager>().enabled = false;
         var civilians = Civilians;
         // Told to hide in their own time, they run, and vanish at the first thing they meet.
         CivilianManager.HideAllCivilians(false);

@@ -12,6 +12,14 @@ public class ViewTests : World
     /// <summary>A screen point with nothing to tap under it (below the enterprise panels).</summary>
     static readonly Vector3 OpenGround = new Vector3(512, 150, 0);
 
+    /// <summary>The main scene with the view manager driving the views itself, as a scene without the battle view has it.</summary>
+    void StartOwnView()
+    {
+        StartMain();
+        UnityEngine.Object.FindObjectOfType<BattleViewManager>().enabled = false;
+        View.enabled = true;
+    }
+
     void Drag(Vector3 from, Vector3 by, int frames = 10)
     {
         Engine.MoveMouse(from);
@@ -29,7 +37,7 @@ public class ViewTests : World
     [Fact]
     public void TheViewButtonCyclesOverviewAerialAndFreeViews()
     {
-        StartMain();
+        StartOwnView();
         Assert.Equal(ViewManager.Mode.FreeMovement, View.GetMode());
         Do("tap ViewButton");
         Assert.Equal(ViewManager.Mode.Overview, View.GetMode());
@@ -113,7 +121,7 @@ public class ViewTests : World
     [Fact]
     public void PanningFromTheAerialViewStartsWhereTheAerialViewLooked()
     {
-        StartMain();
+        StartOwnView();
         Drag(OpenGround, new Vector3(300, 0, 0));
         Do("tap ViewButton");
         Do("tap ViewButton");
