@@ -149,11 +149,10 @@ public static partial class Scenes
     }
 
     /// <summary>The settlement a building level is: a tower with a Settlement and a ground spawn area in front.</summary>
-    static void MakeSettlement(GameObject building, int height)
+    static void MakeSettlement(GameObject building)
     {
         var tower = building.AddComponent<BattleTower>();
         building.AddComponent<Settlement>();
-        tower.type = BattleTower.Type.Barracks;
         tower.baseMaxHealthPoints = 10;
         tower.meter = meterPrefab;
         tower.spawnAreas = new[] { Area(building.transform, SpawnArea.Type.Ground, new Vector3(0, 0, -3)) };

@@ -94,7 +94,7 @@ public static partial class Scenes
                 var colors = new Color[EnterpriseCount];
                 for (var i = 0; i < colors.Length; i++) colors[i] = Color.Lerp(Color.green, Color.yellow, i / 9f);
                 building.AddComponent<ColorSwitcher>().colorSwitchSets = new[] { new ColorSwitcher.ColorSwitchSet { colorArray = colors } };
-                MakeSettlement(building, height);
+                MakeSettlement(building);
                 return building;
             });
         }

@@ -403,3 +403,187 @@ public class BattleBuildTests : World
         Assert.True(follow.heightFromTarget > height);
     }
 }
+
+public class BattleEndTests : World
+{
+    static BattleManager Battle { get { return BattleManager.instance; } }
+    static Soldier[] Soldiers(bool player) { return UnityEngine.Object.FindObjectsOfType<Soldier>().Where(s => s.enabled && s.isPlayer == player).ToArray(); }
+
+    void RunUntil(Func<bool> done, float seconds)
+    {
+        for (var t = 0f; t < seconds && !done(); t += Step) Frames(1);
+        Assert.True(done(), "not within " + seconds + " s");
+    }
+
+    void Attack(int soldiers)
+    {
+        Do("tap AttackButton(Clone)");
+        for (var i = 0; i < soldiers; i++) Do("key Q");
+    }
+
+    [Fact]
+    public void WithdrawingAllBringsTheSoldiersHomeAndNobodyHavingWonIsADraw()
+    {
+        StartMain();
+        Attack(2);
+        Seconds(2);
+        Do("tap WithdrawButton");
+        Assert.True(Battle.hasPlayerWithdrawn);
+        Assert.Equal("Player Withdraw: 59", Battle.battleStateIndicator.text);
+        Assert.All(Soldiers(true), s => Assert.True(s.isWithdrawing));
+        RunUntil(() => !Battle.isBattleUnderway, 30);
+        Assert.True(Battle.drawSign.activeSelf);
+        Assert.False(Battle.victorySign.activeSelf || Battle.defeatSign.activeSelf);
+        Assert.Equal(3, Battle.playerQueues[0].amountRemaining);
+    }
+
+    [Fact]
+    public void ABattleEndsSixtySecondsAfterAWithdrawalWhateverIsStillOut()
+    {
+        StartMain();
+        Attack(1);
+        Seconds(1);
+        Soldiers(true)[0].GetComponent<NavMeshAgent>().speed = 0;
+        Do("tap WithdrawButton");
+        Seconds(59);
+        Assert.True(Battle.isBattleUnderway);
+        Seconds(2);
+        Assert.False(Battle.isBattleUnderway);
+        Assert.Empty(Soldiers(true));
+        Assert.Equal(3, Battle.playerQueues[0].amountRemaining);
+    }
+
+    [Fact]
+    public void LosingTheHighestSettlementIsADefeatAndGivesBackTheBaseItWasWonFrom()
+    {
+        StartMain();
+        var firstBase = SettlementOutput.targetOpponentSettlement.battleTower.baseObject;
+        for (var i = 0; i < 5; i++)
+        {
+            SettlementOutput.targetOpponentSettlement.battleTower.ApplyDamage(1e6);
+            Frames(1);
+        }
+        Seconds(6);
+        Assert.Equal("Player", firstBase.tag);
+        Assert.Equal(5, CapGameManager.GetHighestPlayerActiveSiteIndex());
+
+        EnemyAttackTimer.DoEnemyAttack(5);
+        Frames(1);
+        CapGameManager.GetActiveBuildingAtSite(5).GetComponent<BattleTower>().ApplyDamage(1e6);
+        Frames(2);
+        Assert.True(Battle.defeatSign.activeSelf);
+        Assert.Equal(0, (int)CapGameManager.instance.enterprises[5].quantity);
+        Assert.False(CapGameManager.instance.competitors[4].isDestroyed);
+        Assert.Equal("Untagged", firstBase.tag);
+        Assert.Equal("Base lost!", Text("AchievementIndicator/Title"));
+    }
+
+    [Fact]
+    public void BarracksTrainByThemselvesAndDeployWhatTheAutoDeployUpgradeAllows()
+    {
+        StartMain();
+        CapGameManager.AddMoney(1e6);
+        var barracks = BattleTower.LoadInstance(3);
+        barracks.PlaceAtSite(BattleTowerSite.sites.First(s => s.uniqueID == 3), false, false);
+        barracks.StartBuild(false);
+        Seconds(11);
+        Do("tap BattleUnitsButton");
+        Assert.False(Battle.IsTrainingSoldier(0));
+        for (var i = 0; i < 4; i++) Do("tap AutoTrainPlus");
+        Assert.Equal(5, Battle.GetSoldierAutoTrainingSetting(0));
+        Frames(1);
+        Assert.True(Battle.IsTrainingSoldier(0));
+        PurchaseableUpgrade.upgradeList.First(u => u.name == "Auto Deploy Barbarians").Buy(false);
+        Frames(1);
+        Do("tap AutoDeployPlus");
+        Do("tap AutoDeployPlus");
+        Assert.Equal(2, Battle.GetSoldierAutoDeploySetting(0));
+        Do("tap CloseButton");
+        Do("tap AttackButton(Clone)");
+        Frames(3);
+        Assert.Equal(2, Soldiers(true).Length);
+        Assert.All(Soldiers(true), s => Assert.Equal(BattleTower.Type.Barracks, s.startingLocationObject.GetComponent<SpawnArea>().containingTower.type));
+    }
+
+    [Fact]
+    public void DebugKeysAddUnitsChangeSpeedAndCallAnAttackOnlyWhenSwitchedOn()
+    {
+        StartMain();
+        Do("key Keypad1");
+        Engine.Key(KeyCode.LeftShift, true);
+        Do("key F");
+        Assert.False(Battle.isBattleUnderway);
+        CapGameManager.instance.debugKeys = true;
+        Do("key F");
+        Engine.Key(KeyCode.LeftShift, false);
+        Assert.True(Battle.isEnemyAttacking);
+        Do("key Keypad1");
+        Frames(1);
+        Assert.Equal(4, (int)Battle.playerQueues[0].totalAmount);
+        Do("key Alpha9");
+        Assert.Equal(2, Time.timeScale);
+        Do("key Alpha8");
+        Assert.Equal(1, Time.timeScale);
+    }
+
+    [Fact]
+    public void TheTestHarnessesStartABattleFireProjectilesAndExplode()
+    {
+        StartMain();
+        var enemy = UnityEngine.Object.FindObjectsOfType<BattleTower>().First(t => !t.isPlayer && !t.isSettlement);
+        var harness = Engine.Build(() =>
+        {
+            var go = new GameObject("TestBattleButton") { layer = 5 };
+            go.AddComponent<BoxCollider>();
+            go.transform.position = new Vector3(-4, -3, -1);
+            go.AddComponent<ButtonIn3D>();
+            var test = go.AddComponent<TestBattle>();
+            test.playerTowers = new[] { CapGameManager.GetActiveBuildingAtSite(0).GetComponent<BattleTower>() };
+            test.enemyTowers = new[] { enemy };
+            return test;
+        });
+        Frames(1);
+        Do("tap TestBattleButton");
+        Assert.True(Battle.isBattleUnderway);
+        Assert.Equal(99, (int)Battle.playerQueues[0].totalAmount);
+        Assert.Same(enemy, Battle.playerTarget);
+
+        var target = Make("Target", g => g.transform.position = new Vector3(2000, 0, 8), typeof(BoxCollider));
+        var arrow = Engine.Asset(() =>
+        {
+            var go = new GameObject("Arrow");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<SphereCollider>().radius = 0.2f;
+            return go;
+        });
+        var launcher = Make("Launcher", g =>
+        {
+            g.transform.position = new Vector3(2000, 0, 0);
+            var test = g.GetComponent<ProjectileTest>();
+            test.target = target;
+            test.projectilePrefab = arrow;
+        }, typeof(BoxCollider), typeof(ProjectileTest));
+        RunUntil(() => UnityEngine.Object.FindObjectsOfType<Rigidbody>().Any(r => r.name == "Arrow(Clone)" && Vector3.Distance(r.transform.position, target.transform.position) < 1), 3);
+
+        var broken = Make("Broken");
+        broken.SetActive(false);
+        var crate = Make("Crate", g =>
+        {
+            var boom = g.GetComponent<ExplodableObject>();
+            boom.objectToActivate = broken;
+            boom.explosionForce = 500;
+            boom.explosionRadius = 5;
+        }, typeof(ExplodableObject));
+        var whole = Make("Whole");
+        whole.transform.parent = crate.transform;
+        crate.GetComponent<ExplodableObject>().objectToDisable = whole;
+        var piece = Make("Piece", g => { g.AddComponent<BoxCollider>(); g.AddComponent<Rigidbody>().useGravity = false; g.transform.position = new Vector3(1, 0, 0); });
+        piece.transform.parent = crate.transform;
+        Frames(1);
+        crate.GetComponent<ExplodableObject>().Explode(Vector3.zero);
+        Frames(2);
+        Assert.True(broken.activeSelf);
+        Assert.False(whole.activeSelf);
+        Assert.True(piece.GetComponent<Rigidbody>().velocity.x > 0);
+    }
+}

@@ -33,7 +33,7 @@ public class ComponentTests4 : World
         return go;
     }
 
-    // ---- C16: Gate and NavTest (SpawnArea and GateTrigger wait for the battle files) ----
+    // ---- C16: Gate and its trigger, NavTest ----
 
     [Fact]
     public void GatesSwingOpenAndShutAndAWalkerHeadsForItsGoal()
@@ -48,6 +48,22 @@ public class ComponentTests4 : World
         gate.Close();
         Seconds(6);
         Assert.InRange(door.transform.localEulerAngles.y, 0, 1);
+
+        // Its trigger keeps it open while a friendly soldier stands in it, and shuts it a step after he leaves.
+        var trigger = Box("GateTrigger", Vector3.zero, true, false, typeof(GateTrigger));
+        trigger.tag = "Player";
+        trigger.GetComponent<GateTrigger>().controlledGate = gate;
+        var soldier = Box("Soldier", new Vector3(0, 0, 5), false, true);
+        soldier.tag = "Player";
+        soldier.AddComponent<Soldier>().enabled = false;
+        Frames(2);
+        Assert.False(gate.isOpen);
+        soldier.transform.position = Vector3.zero;
+        Frames(2);
+        Assert.True(gate.isOpen);
+        soldier.transform.position = new Vector3(0, 0, 5);
+        Frames(3);
+        Assert.False(gate.isOpen);
 
         var goal = Make("Goal", g => g.transform.position = new Vector3(7, 0, 0));
         var walker = Make("Walker", g => g.GetComponent<NavTest>().goal = goal.transform, typeof(NavMeshAgent), typeof(Animator), typeof(NavTest));
