@@ -41,7 +41,7 @@ public static partial class Scenes
         var towers = new[] { ("ArcherTower", BattleTower.Type.ArcherTower, 500.0, "Archers shoot from its top."),
             ("WizardTower", BattleTower.Type.WizardTower, 2000.0, "Wizards cast from its top."),
             ("Barracks", BattleTower.Type.Barracks, 1000.0, "Trains soldiers by itself and sends them out."),
-            ("Gate", BattleTower.Type.Gate, 300.0, "Holds the road.") };
+            ("Gate", BattleTower.Type.Gate, 50.0, "Holds the road.") };
         foreach (var tower in towers) Engine.RegisterPrefab("BattleTowers/" + tower.Item1, () => Tower(tower.Item1, tower.Item2, tower.Item3, tower.Item4));
 
         Engine.RegisterPrefab("AttackButton", () => Button("AttackButton", null, 0, 0, 0.8f, 0.5f).gameObject);

@@ -159,7 +159,8 @@ public static partial class Scenes
 
     static void BuildPanels(ViewManager view)
     {
-        var inGame = Node("InGameUI", null);
+        // A little behind the overlays that follow the world (meters, attack and repair buttons), which are taken first.
+        var inGame = Node("InGameUI", null, 0, 0, 0.5f);
         inGame.layer = UiLayer;
         view.inGameUI = inGame;
         view.overviewUI = Node("OverviewUI", null);

@@ -114,11 +114,17 @@ public class Player
         return null;
     }
 
-    /// <summary>The first active object whose path ends with the given name or path, one with a collider or GUI element first.</summary>
+    /// <summary>
+    /// The first active object whose path ends with the given name or path, one with a collider or GUI element first;
+    /// "NAME#N" takes the Nth of several such objects, in the order they were made.
+    /// </summary>
     public static GameObject Find(string name)
     {
-        var matches = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => ("/" + PathOf(g.transform)).EndsWith("/" + name)).ToList();
-        return matches.FirstOrDefault(g => g.GetComponent<Collider>() != null || g.GetComponent<GUIElement>() != null) ?? matches.FirstOrDefault();
+        var nth = Regex.Match(name, "^(.*)#(\\d+)$");
+        if (nth.Success) name = nth.Groups[1].Value;
+        var matches = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => ("/" + PathOf(g.transform)).EndsWith("/" + name))
+            .OrderBy(g => g.GetComponent<Collider>() != null || g.GetComponent<GUIElement>() != null ? 0 : 1).ThenBy(g => g.GetInstanceID()).ToList();
+        return nth.Success ? matches.Skip(int.Parse(nth.Groups[2].Value) - 1).FirstOrDefault() : matches.FirstOrDefault();
     }
 
     public static string PathOf(Transform t)
