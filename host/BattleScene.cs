@@ -243,8 +243,8 @@ public static partial class Scenes
         var overlay = game.genericOverlay.transform;
         battle.soldierUpgradesButton = Button("SoldierUpgradesButton", overlay, 3, 3.5f);
         battle.buildingUpgradesButton = Button("BuildingUpgradesButton", overlay, 4.5f, 3.5f);
-        battle.soldierUpgradeTemplate = Engine.Asset(() => UpgradeItem<SoldierUpgrade>("SoldierUpgrade").gameObject);
-        battle.buildingUpgradeTemplate = Engine.Asset(() => UpgradeItem<BuildingUpgrade>("BuildingUpgrade").gameObject);
+        battle.soldierUpgradeTemplate = Engine.Asset(() => BattleUpgradeItem<SoldierUpgrade>("SoldierUpgrade").gameObject);
+        battle.buildingUpgradeTemplate = Engine.Asset(() => BattleUpgradeItem<BuildingUpgrade>("BuildingUpgrade").gameObject);
         battle.iapUpgradePrefab = Engine.Asset(() => StoreItem(null, "UpgradeStoreItem", 0, "Upgrade Pack", "Unlocks one upgrade", "upgrade").gameObject).GetComponent<PurchaseItem>();
         battle.battleUnitsOverlay = BattleUnits(overlay);
 
@@ -276,16 +276,9 @@ public static partial class Scenes
         return overlay;
     }
 
-    static T UpgradeItem<T>(string name) where T : PurchaseableUpgrade, new()
+    static T BattleUpgradeItem<T>(string name) where T : PurchaseableUpgrade, new()
     {
-        var upgrade = Node<T>(name, null);
-        upgrade.gameObject.layer = UiLayer;
-        upgrade.icon = Quad("IconButton", upgrade.transform, -5, 0, 1, 1, false);
-        upgrade.nameIndicator = Text("NameIndicator", upgrade.transform, -2, 0.3f);
-        upgrade.descriptionIndicator = Text("DescriptionIndicator", upgrade.transform, -2, -0.2f);
-        upgrade.costIndicator = Text("CostIndicator", upgrade.transform, 2.5f, 0);
-        upgrade.currencyIcon = Quad("CurrencyIcon", upgrade.transform, 1.5f, 0, 0.4f, 0.4f, false);
-        upgrade.buyButton = Button("BuyButton", upgrade.transform, 4.5f, 0);
+        var upgrade = UpgradeItem<T>(name);
         upgrade.onButton = Button("OnButton", upgrade.transform, 4.5f, 0);
         upgrade.offButton = Button("OffButton", upgrade.transform, 4.5f, 0);
         return upgrade;

@@ -311,21 +311,23 @@ public static partial class Scenes
         return item;
     }
 
+    static T UpgradeItem<T>(string name) where T : Upgrade, new()
+    {
+        var upgrade = Node<T>(name, null);
+        upgrade.gameObject.layer = UiLayer;
+        upgrade.icon = Quad("IconButton", upgrade.transform, -5, 0, 1, 1, false);
+        upgrade.nameIndicator = Text("NameIndicator", upgrade.transform, -2, 0.3f);
+        upgrade.descriptionIndicator = Text("DescriptionIndicator", upgrade.transform, -2, -0.2f);
+        upgrade.costIndicator = Text("CostIndicator", upgrade.transform, 2.5f, 0);
+        upgrade.currencyIcon = Quad("CurrencyIcon", upgrade.transform, 1.5f, 0, 0.4f, 0.4f, false);
+        upgrade.buyButton = Button("BuyButton", upgrade.transform, 4.5f, 0);
+        return upgrade;
+    }
+
     /// <summary>The list item templates, prefab assets with the children and fields their Load and Start use.</summary>
     static void BuildTemplates(CapGameManager game)
     {
-        game.upgradeTemplate = Engine.Asset(() =>
-        {
-            var upgrade = Node<CapGameUpgrade>("Upgrade", null);
-            upgrade.gameObject.layer = UiLayer;
-            upgrade.icon = Quad("IconButton", upgrade.transform, -5, 0, 1, 1, false);
-            upgrade.nameIndicator = Text("NameIndicator", upgrade.transform, -2, 0.3f);
-            upgrade.descriptionIndicator = Text("DescriptionIndicator", upgrade.transform, -2, -0.2f);
-            upgrade.costIndicator = Text("CostIndicator", upgrade.transform, 2.5f, 0);
-            upgrade.currencyIcon = Quad("CurrencyIcon", upgrade.transform, 1.5f, 0, 0.4f, 0.4f, false);
-            upgrade.buyButton = Button("BuyButton", upgrade.transform, 4.5f, 0);
-            return upgrade.gameObject;
-        });
+        game.upgradeTemplate = Engine.Asset(() => UpgradeItem<CapGameUpgrade>("Upgrade").gameObject);
         game.managerTemplate = Engine.Asset(() =>
         {
             var manager = Node<BusinessManager>("Manager", null);
