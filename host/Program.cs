@@ -21,6 +21,8 @@ public static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        // The first frame runs before any command, as the player shows the scene only after its first frame.
+        player.Step(1f / 30);
         var clock = Stopwatch.StartNew();
         var last = clock.Elapsed.TotalSeconds;
         while (!Engine.quitRequested)
