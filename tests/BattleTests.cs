@@ -4,24 +4,29 @@ using UnityEngine;
 using UnityEngine.Internal;
 using Xunit;
 
-public class BattleTests : World
+/// <summary>What the battle tests share: the battle, its soldiers and sites, waiting, and an attack.</summary>
+public abstract class BattleWorld : World
 {
-    static BattleManager Battle { get { return BattleManager.instance; } }
-    static Soldier[] Soldiers(bool player) { return UnityEngine.Object.FindObjectsOfType<Soldier>().Where(s => s.enabled && s.isPlayer == player).ToArray(); }
+    protected static BattleManager Battle { get { return BattleManager.instance; } }
+    protected static Soldier[] Soldiers(bool player) { return UnityEngine.Object.FindObjectsOfType<Soldier>().Where(s => s.enabled && s.isPlayer == player).ToArray(); }
+    protected static BattleTowerSite Site(int id) { return BattleTowerSite.sites.First(s => s.uniqueID == id); }
 
-    void RunUntil(Func<bool> done, float seconds)
+    protected void RunUntil(Func<bool> done, float seconds)
     {
         for (var t = 0f; t < seconds && !done(); t += Step) Frames(1);
         Assert.True(done(), "not within " + seconds + " s");
     }
 
     /// <summary>Taps the attack button over the target base's tower and deploys the soldiers of the first queue.</summary>
-    void Attack(int soldiers = 3)
+    protected void Attack(int soldiers = 3)
     {
         Do("tap AttackButton(Clone)");
         for (var i = 0; i < soldiers; i++) Do("key Q");
     }
+}
 
+public class BattleTests : BattleWorld
+{
     [Fact]
     public void TheBattleStateRidesInTheSaveAndComesBackOnTheNextStart()
     {
@@ -31,7 +36,7 @@ public class BattleTests : World
         Battle.playerQueues[0].DoTurboAdd();
         Seconds(11);
         Assert.Equal(4, (int)Battle.playerQueues[0].totalAmount);
-        var site = BattleTowerSite.sites.First(s => s.uniqueID == 3);
+        var site = Site(3);
         ((BattleTower)BattleTower.LoadInstance(3)).PlaceAtSite(site, false, false);
         Frames(1);
         site.transform.GetChild(0).GetComponent<BattleTower>().StartBuild(false);
@@ -45,7 +50,7 @@ public class BattleTests : World
         Assert.Equal(4, (int)Battle.playerQueues[0].totalAmount);
         Assert.Equal(3, (int)Battle.enemyQueues[0].totalAmount);
         Assert.Equal(bases, Battle.GetComponent<BaseLoader>().Serialize());
-        Assert.Equal("Barracks", BattleTowerSite.sites.First(s => s.uniqueID == 3).occupant.name);
+        Assert.Equal("Barracks", Site(3).occupant.name);
         Assert.True(PurchaseableUpgrade.upgradeList.First(u => u.name == "Sharper Barbarian Weapons").isPurchased);
         Assert.Equal(1.2, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
         Assert.Empty(errors);
@@ -222,10 +227,8 @@ static class Children
     public static T[] GetComponentsInChildren<T>(this GameObject go) where T : Component { return AltaNix.Utilities.FindChildrenOfType<T>(go); }
 }
 
-public class BattleBuildTests : World
+public class BattleBuildTests : BattleWorld
 {
-    static BattleManager Battle { get { return BattleManager.instance; } }
-    static BattleTowerSite Site(int id) { return BattleTowerSite.sites.First(s => s.uniqueID == id); }
 
     void OpenBuildings()
     {
@@ -404,23 +407,8 @@ public class BattleBuildTests : World
     }
 }
 
-public class BattleEndTests : World
+public class BattleEndTests : BattleWorld
 {
-    static BattleManager Battle { get { return BattleManager.instance; } }
-    static Soldier[] Soldiers(bool player) { return UnityEngine.Object.FindObjectsOfType<Soldier>().Where(s => s.enabled && s.isPlayer == player).ToArray(); }
-
-    void RunUntil(Func<bool> done, float seconds)
-    {
-        for (var t = 0f; t < seconds && !done(); t += Step) Frames(1);
-        Assert.True(done(), "not within " + seconds + " s");
-    }
-
-    void Attack(int soldiers)
-    {
-        Do("tap AttackButton(Clone)");
-        for (var i = 0; i < soldiers; i++) Do("key Q");
-    }
-
     [Fact]
     public void WithdrawingAllBringsTheSoldiersHomeAndNobodyHavingWonIsADraw()
     {
@@ -484,7 +472,7 @@ public class BattleEndTests : World
         StartMain();
         CapGameManager.AddMoney(1e6);
         var barracks = BattleTower.LoadInstance(3);
-        barracks.PlaceAtSite(BattleTowerSite.sites.First(s => s.uniqueID == 3), false, false);
+        barracks.PlaceAtSite(Site(3), false, false);
         barracks.StartBuild(false);
         Seconds(11);
         Do("tap BattleUnitsButton");

@@ -31,12 +31,6 @@ namespace UnityEngine
             get { return Engine.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera")); }
         }
 
-        /// <summary>Every enabled camera on an active object.</summary>
-        public static Camera[] allCameras
-        {
-            get { return Engine.FindObjectsOfType(typeof(Camera)).Cast<Camera>().Where(c => c.isActiveAndEnabled).ToArray(); }
-        }
-
         public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
 
         /// <summary>Half the height and half the width of the view, in world units, at distance z in front of the camera.</summary>

@@ -256,7 +256,11 @@ namespace UnityEngine.Internal
             var due = pendingDestroy.Where(p => p.Value <= time).ToList();
             foreach (var p in due) pendingDestroy.Remove(p);
             foreach (var p in due) DestroyNow(p.Key);
-            if (due.Count == 0) return;
+            if (due.Count > 0) PruneDestroyed();
+        }
+
+        static void PruneDestroyed()
+        {
             liveBehaviours.RemoveAll(b => b.destroyed);
             foreach (var list in componentsByType.Values) list.RemoveAll(c => c.destroyed);
         }
@@ -309,25 +313,16 @@ namespace UnityEngine.Internal
                 return copy;
             }
             var map = new Dictionary<object, object>();
-            buildDepth++;
-            GameObject clone;
-            try
+            Build(() =>
             {
-                clone = CloneHierarchy(sourceGo, map);
+                var clone = CloneHierarchy(sourceGo, map);
                 clone.name = sourceGo.name + "(Clone)";
                 foreach (var pair in map.ToList())
                     if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
                 clone.transform.localPosition = position ?? sourceGo.transform.position;
                 clone.transform.localRotation = rotation ?? sourceGo.transform.rotation;
                 clone.transform.localScale = sourceGo.transform.localScale;
-            }
-            finally { buildDepth--; }
-            if (buildDepth == 0)
-            {
-                var woken = pendingAwake.ToList();
-                pendingAwake.Clear();
-                foreach (var c in woken) if (!c.destroyed && c.owner.activeInHierarchy && !c.awakeCalled) Wake(c);
-            }
+            });
             return (Object)map[original];
         }
 
@@ -472,6 +467,7 @@ namespace UnityEngine.Internal
             }
             foreach (var root in Roots().Where(r => !r.dontDestroyOnLoad).ToList()) DestroyNow(root);
             pendingDestroy.RemoveAll(p => p.Key.destroyed);
+            PruneDestroyed();
             loadedLevelName = name;
             loadedLevel = sceneOrder.IndexOf(name);
             levelLoadTime = time;

@@ -57,7 +57,6 @@ namespace UnityEngine
         }
 
         public bool hasPath { get { return pathValue; } }
-        public bool pathPending { get { return false; } }
 
         /// <summary>Straight-line distance left to the destination; 0 with no path.</summary>
         public float remainingDistance { get { return pathValue ? Vector3.Distance(Ground(), target) : 0f; } }
@@ -66,12 +65,6 @@ namespace UnityEngine
         public bool isStopped { get { return stoppedValue; } set { stoppedValue = value; if (value) velocityValue = Vector3.zero; } }
         public void Stop() { isStopped = true; }
         public void Resume() { isStopped = false; }
-
-        public void ResetPath()
-        {
-            pathValue = false;
-            velocityValue = Vector3.zero;
-        }
 
         bool Moving(out Vector3 toTarget)
         {

@@ -30,9 +30,6 @@ namespace UnityEngine
         {
             get { return state == State.Playing || (state == State.Untouched && playOnAwake && gameObject.activeInHierarchy); }
         }
-        public bool isPaused { get { return state == State.Paused; } }
-        public bool isStopped { get { return !isPlaying && !isPaused; } }
-        public int particleCount { get { return 0; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { Apply(withChildren, p => p.state = State.Playing); }

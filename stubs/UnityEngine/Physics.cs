@@ -251,7 +251,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         static readonly Vector3 defaultGravity = new Vector3(0f, -9.81f, 0f);
         public static Vector3 gravity { get; set; } = defaultGravity;
@@ -308,11 +307,6 @@ namespace UnityEngine
                 contacts.Remove(key);
             }
             else ignored.Remove(key);
-        }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return collider1 != null && collider2 != null && ignored.ContainsKey(Key(collider1, collider2));
         }
 
         static bool InMask(Collider c, int layerMask) { return ((1 << c.gameObject.layer) & layerMask) != 0; }

@@ -111,14 +111,5 @@ namespace UnityEngine
             var direction = worldPosition - position;
             if (direction.sqrMagnitude > 0) rotation = Quaternion.LookRotation(direction, Vector3.up);
         }
-
-        public void Translate(Vector3 translation) { position += rotation * translation; }
-        public void Rotate(Vector3 eulers) { localRotationValue = localRotationValue * Quaternion.Euler(eulers); }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (var t = this; t != null; t = t.parentValue) if (t == other) return true;
-            return false;
-        }
     }
 }
