@@ -64,7 +64,10 @@ public class BattleTowerSite : MonoBehaviour
 		{
 			ScanForSites();
 		}
+	}
 
+	private void Awake()
+	{
 		// Add Flash script
 		Flash flash = gameObject.AddComponent<Flash>();
 		// The flash starts disabled and is only switched on while the removal interface highlights

@@ -42,6 +42,7 @@ public class BattleTests : BattleWorld
         site.transform.GetChild(0).GetComponent<BattleTower>().StartBuild(false);
         var upgrade = PurchaseableUpgrade.upgradeList.First(u => u.name == "Sharper Barbarian Weapons");
         upgrade.Buy(true);
+        CapGameManager.instance.enterprises[1].SetQuantity(1);
         var bases = Battle.GetComponent<BaseLoader>().Serialize();
         CapGameManager.ScheduleSave();
         Seconds(11);
@@ -53,6 +54,7 @@ public class BattleTests : BattleWorld
         Assert.Equal("Barracks", Site(3).occupant.name);
         Assert.True(PurchaseableUpgrade.upgradeList.First(u => u.name == "Sharper Barbarian Weapons").isPurchased);
         Assert.Equal(1.2, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
+        Assert.All(UnityEngine.Object.FindObjectsOfType<BattleTower>(), t => Assert.Contains(t.transform.Cast<Transform>(), c => c.name == "RepairIndicator(Clone)"));
         Assert.Empty(errors);
     }
 
