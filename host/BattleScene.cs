@@ -153,6 +153,8 @@ public static partial class Scenes
     {
         var tower = building.AddComponent<BattleTower>();
         building.AddComponent<Settlement>();
+        // A settlement holds no archers or wizards: an archer that walks into it must not mount it.
+        tower.type = BattleTower.Type.Gate;
         tower.baseMaxHealthPoints = 10;
         tower.meter = meterPrefab;
         tower.spawnAreas = new[] { Area(building.transform, SpawnArea.Type.Ground, new Vector3(0, 0, -3)) };

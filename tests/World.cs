@@ -54,6 +54,8 @@ public abstract class World : IDisposable
         Engine.prefsPath = null;
         Engine.platform = RuntimePlatform.LinuxPlayer;
         Engine.Reset();
+        // The same random draws on every run, so a test passes or fails alike each time.
+        UnityEngine.Random.seed = 0;
         FreshStatics();
         timeServerAnswers = true;
         serverTime = DateTime.Now;
