@@ -1,6 +1,7 @@
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -247,18 +248,18 @@ public class CapEnterprise : MonoBehaviour
       }
 
       dataLine = dataStringArray[1].Split(' ');
-      startingMoneyPerFill = Convert.ToDouble(dataLine[1]);
+      startingMoneyPerFill = Convert.ToDouble(dataLine[1], CultureInfo.InvariantCulture);
 
       dataLine = dataStringArray[2].Split(' ');
-      startingFillRate = Convert.ToDouble(dataLine[1]);
+      startingFillRate = Convert.ToDouble(dataLine[1], CultureInfo.InvariantCulture);
 
       // cost
       dataLine = dataStringArray[3].Split(' ');
-      startingCost = Convert.ToDouble(dataLine[1]);
+      startingCost = Convert.ToDouble(dataLine[1], CultureInfo.InvariantCulture);
       Debug.Log(this.name + " " + startingCost);
 
       dataLine = dataStringArray[4].Split(' ');
-      costMultiplier = (float)Convert.ToDouble(dataLine[1]);
+      costMultiplier = (float)Convert.ToDouble(dataLine[1], CultureInfo.InvariantCulture);
     }
     catch (Exception e)
     {

@@ -2080,9 +2080,11 @@ public class CapGameManager : MonoBehaviour
             }            
             enterprises[0].SetQuantity(1);   
             
-            LoadUpgradeData();
+            if (upgrades.Count == 0)
+                LoadUpgradeData();
             
-            LoadManagersData();            
+            if (managers.Count == 0)
+                LoadManagersData();            
 
             LoadCompetitorsData();
 
@@ -2538,7 +2540,7 @@ public class CapGameManager : MonoBehaviour
                         
                         string deserializeString = string.Empty;
                         
-                        while(i < lines.Length  && lines[i] != seperator)
+                        while(i < lines.Length  && lines[i] != seperator.Replace("\n", String.Empty))
                         {
                             deserializeString += lines[i] + "\n";
                             i++;
@@ -2561,7 +2563,7 @@ public class CapGameManager : MonoBehaviour
             string messageString = "Sorry! We encountered an error loading your save game data.  To\nprevent loss of progress, saving has been disabled.  You can\nhit CANCEL below to save anyway, if you have an EXPORT file.\n";
             ShowLoadingError(saveString, e, messageString);
                 
-            // use default data anyway - this causes us to lose purchased upgrades and managers data though...
+            // use default data anyway - upgrades and managers loaded before the error stay, the rest of the purchases is lost...
             AssignDefaultData();               
         }
     }

@@ -295,7 +295,7 @@ public class Competitor : MonoBehaviour {
 		if (CapGameManager.instance.allowDestructionOfLastCompetitor)
 			targetCompetitorIndex = CapGameManager.instance.competitors.Count;
 		else
-			targetCompetitorIndex = CapGameManager.instance.competitors.Count;
+			targetCompetitorIndex = CapGameManager.instance.competitors.Count - 1;
 	}
 
 	public static void IncrementTarget() {

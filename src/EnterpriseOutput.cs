@@ -493,6 +493,7 @@ public class EnterpriseOutput : MonoBehaviour {
 					// while filling.
 					fillBar.percentageToDraw = 1 ; // we fill to max when the bar is actually filling!
 				} else {
+					fillBar.gameObject.GetComponent<Flash>().enabled = false;
 					// don't fill or fill an empty bar when not filling
 					fillBar.percentageToDraw = (float)targetEnterprise.fillAmount;
 				}

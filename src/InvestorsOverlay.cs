@@ -33,7 +33,7 @@ public class InvestorsOverlay : MonoBehaviour {
 		if (allowResetOnlyWithNoCompetitors && CompetitorOutput.targetCompetitor != null) {
 			investorsSinceReset.text = notYetEliminatedText;
 			resetButton.gameObject.SetActive(false);
-		} else if (!allowResetOnlyWithNoCompetitors && !CompetitorOutput.targetCompetitor.isLastCompetitor) {
+		} else if (!allowResetOnlyWithNoCompetitors && CompetitorOutput.targetCompetitor != null && !CompetitorOutput.targetCompetitor.isLastCompetitor) {
 			investorsSinceReset.text = notYetEliminatedText;
 			resetButton.gameObject.SetActive(false);
 		} else if (CapGameManager.investorsSinceReset == 0) {

@@ -40,6 +40,9 @@ public class CompetitorTests : World
         Assert.False(Player.Find("TakeoverButton"));
         Assert.EndsWith("%", Text("Competitor/CostIndicator"));
         Assert.False(Target.Buyout());
+        // A save that has beaten every rival but the last keeps the last one as the target.
+        CapGameManager.instance.DeserializeCompetitor("AllCompetitorsDefeated|");
+        Assert.Equal(9, Competitor.targetCompetitorIndex);
 
         CapGameManager.instance.allowDestructionOfLastCompetitor = true;
         CapGameManager.AddMoney(Target.cost);
@@ -49,6 +52,9 @@ public class CompetitorTests : World
         Assert.False(ViewManager.instance.cityCompetitorOutput.enabled);
         Seconds(8.5f);
         Assert.True(CapGameManager.instance.lastCompetitorDefeatedOverlay.activeInHierarchy);
+        Do("tap InvestorsButton");
+        Assert.StartsWith("Restart and gain", Text("InvestorsSinceReset"));
+        Assert.Empty(errors);
     }
 
     [Fact]

@@ -35,6 +35,8 @@ public class EconomyTests : World
     [Fact]
     public void BuyingAUnitCostsItsPriceAndRaisesTheNext()
     {
+        // Where a comma is the decimal mark, the data's dots read the same.
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         StartMain();
         CapGameManager.AddMoney(5);
         Do("tap Enterprise 1/BuyButton");

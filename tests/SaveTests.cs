@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Internal;
 using Xunit;
@@ -7,10 +8,19 @@ public class SaveTests : World
 {
     static CapEnterprise HotDogs { get { return CapGameManager.instance.enterprises[0]; } }
 
+    /// <summary>A second object that rides in the save, after the battle's.</summary>
+    static SerializedObject AddSavedObject()
+    {
+        var game = CapGameManager.instance;
+        var extra = game.gameObject.AddComponent<SerializedObject>();
+        game.loadSaveSerializeObjects = new[] { game.loadSaveSerializeObjects[0], extra };
+        return extra;
+    }
+
     [Fact]
     public void TheGameIsSavedAtMostEveryTenSecondsAndTheNextStartLoadsIt()
     {
-        StartMain();
+        StartMain(() => AddSavedObject().serializedData = "second");
         CapGameManager.AddMoney(100);
         Do("tap Enterprise 1/BuyButton");
         Frames(2);
@@ -22,7 +32,14 @@ public class SaveTests : World
         Seconds(5.5f);
         Assert.NotEqual(saved, PlayerPrefs.GetString("SaveString"));
 
-        Restart();
+        string first = null, second = null;
+        Restart(built: () =>
+        {
+            CapGameManager.instance.loadSaveSerializeObjects[0].DeserializeEvent += (sender, data) => first = data;
+            AddSavedObject().DeserializeEvent += (sender, data) => second = data;
+        });
+        Assert.DoesNotContain("second", first);
+        Assert.StartsWith("second\n", second);
         Assert.Equal(3, (int)HotDogs.quantity);
         Assert.Equal(100 - 4.28 - 4.58, CapGameManager.money, 0);
         Assert.True(CapGameManager.instance.startupContainer.activeInHierarchy);
@@ -93,6 +110,22 @@ public class SaveTests : World
         Assert.Equal(save, PlayerPrefs.GetString("SaveString"));
         Do("tap ConfirmButton");
         Assert.Contains(save == "4656" ? "'ab'" : "DECODING FAILURE!", Do("clip"));
+    }
+
+    [Fact]
+    public void ASaveThatBreaksOffAfterItsUpgradesKeepsOneOfEachUpgrade()
+    {
+        StartMain();
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        var lines = ((string)typeof(CapGameManager).GetMethod("Serialize", flags).Invoke(CapGameManager.instance, null)).Split('\n');
+        lines[18] = "not a manager|";
+        PlayerPrefs.SetString("SaveString", (string)typeof(CapGameManager).GetMethod("Encode", flags).Invoke(null, new object[] { string.Join("\n", lines) }));
+        Restart();
+        Assert.Equal("Error Loading Game", Text("ConfirmationOverlay/Title"));
+        Do("tap CancelButton");
+        Do("tap UpgradesButton");
+        Do("tap CashUpgradesButton");
+        Assert.Single(CapGameManager.instance.genericOverlay.GetComponent<GenericOverlay>().scrollingList.scrollingItems, i => i.name == "Hot Dog Stand Boost");
     }
 
     [Fact]

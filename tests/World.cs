@@ -2,6 +2,7 @@
 // a clock that advances with the frames, a local time server, and input through the host's player.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,6 +21,7 @@ public abstract class World : IDisposable
     protected readonly List<string> errors = new List<string>();
     protected readonly StringWriter output = new StringWriter();
     protected readonly Player player;
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
     static double clock;
 
     /// <summary>What the local time server answers: the time, or (when false) nothing it can parse.</summary>
@@ -64,7 +66,7 @@ public abstract class World : IDisposable
         player = new Player(output);
     }
 
-    public virtual void Dispose() { Engine.Reset(); }
+    public virtual void Dispose() { Engine.Reset(); CultureInfo.CurrentCulture = culture; }
 
     static readonly List<KeyValuePair<FieldInfo, object>> startStatics = StartStatics();
 
@@ -125,11 +127,12 @@ public abstract class World : IDisposable
         return go.GetComponent<Camera>();
     }
 
-    /// <summary>Starts the host's main scene and runs frames until the game has loaded.</summary>
-    protected void StartMain()
+    /// <summary>Starts the host's main scene (built is run on it before its first frame) and runs frames until the game has loaded.</summary>
+    protected void StartMain(Action built = null)
     {
         Scenes.RegisterAll();
         Engine.LoadLevelNow(Scenes.Main);
+        built?.Invoke();
         WaitLoaded();
     }
 
@@ -149,7 +152,7 @@ public abstract class World : IDisposable
     }
 
     /// <summary>Quits and starts again with what was saved, as a second run of the host does.</summary>
-    protected void Restart(Action beforeStart = null)
+    protected void Restart(Action beforeStart = null, Action built = null)
     {
         var prefs = Path.GetTempFileName();
         Engine.prefsPath = prefs;
@@ -157,7 +160,7 @@ public abstract class World : IDisposable
         Engine.Reset();
         FreshStatics();
         beforeStart?.Invoke();
-        StartMain();
+        StartMain(built);
         Engine.prefsPath = null;
         File.Delete(prefs);
     }
