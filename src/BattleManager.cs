@@ -502,6 +502,7 @@ public class BattleManager : MonoBehaviour {
         groundUnitsPerTeamModifier++;
         if (groundUnitsPerTeam > maxGroundUnitsPerTeam) {
             Debug.LogError("AddGroundUnitButton - max exceeded! " + groundUnitsPerTeam + " - " + maxGroundUnitsPerTeam);
+            groundUnitsPerTeamModifier--;
             return;
         }
         if (isBattleUnderway) {
@@ -1124,7 +1125,7 @@ public class BattleManager : MonoBehaviour {
 
             EndBattle();
         }
-        if (forceEnemyWithdrawTime > 0 && Time.time > forceEnemyWithdrawTime) {
+        else if (forceEnemyWithdrawTime > 0 && Time.time > forceEnemyWithdrawTime) {
             foreach (Soldier soldier in playerSoldierList) {
                 soldier.DoImmediateWithdraw();
             }
@@ -1214,7 +1215,7 @@ public class BattleManager : MonoBehaviour {
             return;
         }
 
-        if (wasEnemyAttackedRecently)
+        if (wasEnemyAttackedRecently && !hasPlayerWithdrawn)
         {
             CancelEnemyWithdraw();
         }
@@ -1701,6 +1702,7 @@ public class BattleManager : MonoBehaviour {
         }
 
         Debug.LogError("SpawnSoldier: spawn attempt failed!!");
+        targetQueue.amountDeployed--;
 
         Destroy(soldier.gameObject);
         return null;

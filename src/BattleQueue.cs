@@ -398,10 +398,10 @@ public class BattleQueue : MonoBehaviour
             int total = (int)queue.totalAmount;
 
             // Deducting deployed units saves only those still in reserve, so deployed units are
-            // not counted twice on reload.
+            // not counted twice on reload. A reserve is never below zero.
             if(deductDeployed)
             {
-                total -= (int)queue.amountDeployed;
+                total = Mathf.Max(0, total - (int)queue.amountDeployed);
             }
 
             info = total.ToString();

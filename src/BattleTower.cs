@@ -373,7 +373,7 @@ public class BattleTower : DamageableObject
                 {
                     existingSiteOccupant.gameObject.SetActive(false);
                     existingSiteOccupant.transform.parent = null;
-                    Destroy(existingSiteOccupant);
+                    Destroy(existingSiteOccupant.gameObject);
                 }
 
                 // The build is paid in full here. StartBuild then starts the repair without
@@ -844,8 +844,8 @@ public class BattleTower : DamageableObject
         name = name.Replace("(Clone)", string.Empty);
 
         // The format is name-health-isRepairing-elapsed-isDead, separated by '-'. Deserialize
-        // reads from index 1 on, so the name is skipped. A '-' inside the name or a negative
-        // number would shift the fields.
+        // reads the last four fields, so the name, '-' in it too, is skipped. A negative number
+        // would shift the fields.
         data =
             name + "-" +
             healthPoints + "-" +
@@ -872,10 +872,11 @@ public class BattleTower : DamageableObject
 
         try
         {
-            healthPoints = double.Parse(lines[1]);
-            isRepairing = bool.Parse(lines[2]);
-            elapsedRepairTime = float.Parse(lines[3]);
-            isDead = bool.Parse(lines[4]);
+            int first = lines.Length - 4;
+            healthPoints = double.Parse(lines[first]);
+            isRepairing = bool.Parse(lines[first + 1]);
+            elapsedRepairTime = float.Parse(lines[first + 2]);
+            isDead = bool.Parse(lines[first + 3]);
 
             if (isDead || (healthPoints == 0)) //a tower cannot be deserialized as isDead or with zero health, it means theres a damage or serialization issue
             {

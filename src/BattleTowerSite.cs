@@ -519,7 +519,7 @@ public class BattleTowerSite : MonoBehaviour
 			if ( lines[ index ].Contains( "empty" ) )
 			{
 				// Dump children
-				for ( int iChild = 0; iChild < matchingSites[ 0 ].transform.childCount; iChild++ )
+				for ( int iChild = matchingSites[ 0 ].transform.childCount - 1; iChild >= 0; iChild-- )
 				{
 					GameObject child = matchingSites[ 0 ].transform.GetChild( iChild ).gameObject;
 					child.transform.parent = null;
@@ -535,7 +535,7 @@ public class BattleTowerSite : MonoBehaviour
 				{
 					LoadTowerIntoSite( unityParts[ 0 ], matchingSites[ 0 ], false );
 				}
-				else if ( matchingSites[ 0 ].transform.GetChild( 0 ).name.Contains( parts[ 0 ] ) == false )
+				else if ( matchingSites[ 0 ].transform.GetChild( 0 ).name.Contains( unityParts[ 0 ] ) == false )
 				{
 					// Destory it
 					GameObject child = matchingSites[ 0 ].transform.GetChild( 0 ).gameObject;
@@ -547,7 +547,8 @@ public class BattleTowerSite : MonoBehaviour
 				}
 
 				// Load values
-				matchingSites[ 0 ].transform.GetChild( 0 ).GetComponent<BattleTower>().Deserialize( parts[ 1 ] );
+				if ( matchingSites[ 0 ].transform.childCount > 0 )
+					matchingSites[ 0 ].transform.GetChild( 0 ).GetComponent<BattleTower>().Deserialize( parts[ 1 ] );
 			}
 
 			index += 1;

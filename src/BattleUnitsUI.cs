@@ -29,6 +29,7 @@ public class BattleUnitsUI : MonoBehaviour
 		buildingsButton = transform.FindChild( "BuildingsButton" ).GetComponent<ButtonIn3D>();
 		siegeEquipmentButton = transform.FindChild( "SiegeEquipmentButton" ).GetComponent<ButtonIn3D>();
 		battleManager = FindObjectOfType<BattleManager>();
+		removeBuildingsButton.gameObject.SetActive( mode == Mode.Buildings );
 		SetupUI();
 	}
 

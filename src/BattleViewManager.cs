@@ -145,8 +145,8 @@ public class BattleViewManager : MonoBehaviour
 		// Adjust for overhead view
 		if ( isOverheadView )
 		{
-			// This multiplies the height every frame it is overhead, so the height grows fourfold
-			// each frame instead of being set once.
+			// UpdateFreeMovementView has just set the height from the zoom, so this makes it four
+			// times that.
 			battleCamera.GetComponent<CameraFollowSmooth>().heightFromTarget *= 4f;
 		}
 	}

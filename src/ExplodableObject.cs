@@ -69,7 +69,7 @@ public class ExplodableObject : MonoBehaviour {
 		hasExploded = true;
 		
 		if (explosionSound) {
-			AudioSource.PlayClipAtPoint (explosionSound, Vector3.zero);
+			AudioSource.PlayClipAtPoint (explosionSound, location);
 		}
 		
 		explosionLocation = location;

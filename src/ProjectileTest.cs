@@ -23,6 +23,7 @@ public class ProjectileTest : MonoBehaviour
         {
             projectilePool[i] = Instantiate(projectilePrefab);
             // Ignoring the launcher's collider keeps projectiles from hitting it as they spawn.
+            // Deactivating a projectile drops this, so FireProjectile ignores it again.
             Physics.IgnoreCollision(projectilePool[i].GetComponent<Collider>(), GetComponent<Collider>());
             projectilePool[i].gameObject.SetActive(false);
         }
@@ -80,6 +81,7 @@ public class ProjectileTest : MonoBehaviour
         projectilePool[poolIndex].GetComponent<Rigidbody>().velocity = projectilePool[poolIndex].transform.forward * projectileVelocity;
 
         projectilePool[poolIndex].gameObject.SetActive(true);
+        Physics.IgnoreCollision(projectilePool[poolIndex].GetComponent<Collider>(), GetComponent<Collider>());
         // Round-robin pool: with 20 slots the 21st shot reuses the first, even if still in flight.
         poolIndex++;
 

@@ -166,8 +166,8 @@ public class Soldier : DamageableObject
     {
         List<DamageableObject> targetsList = new List<DamageableObject>();
 
-        // These are the live battle lists. Add and AddRange below change them directly, because no
-        // copy is made.
+        // The battle builds these lists anew on each call, so Add and AddRange below change only
+        // this copy.
         if (battle.isBattleUnderway)
         {
             if (isPlayer)
@@ -308,7 +308,7 @@ public class Soldier : DamageableObject
                     {
                         target = closestTargetSoldier.gameObject;
                     }
-                    else if (battle.isPlayerTargetValid)
+                    else if (isPlayer && battle.isPlayerTargetValid)
                     {
                         target = battle.playerTarget.gameObject;
                     }
@@ -577,11 +577,12 @@ public class Soldier : DamageableObject
 
         if (isTowerMounted)
         {
-            // If the tower under a mounted soldier dies, the soldier dies too, but the rest of
-            // this method still runs for that tick.
+            // If the tower under a mounted soldier dies, the soldier dies too, and nothing more
+            // runs for that tick.
             if (mountedSpawnArea.containingTower.isDead)
             {
                 DoDeath();
+                return;
             }
 
             LookAtTarget();

@@ -56,6 +56,20 @@ public class BattleTests : BattleWorld
         Assert.Equal(1.2, BattleManager.playerModifiers.attackDamageModifierArray[0], 6);
         Assert.All(UnityEngine.Object.FindObjectsOfType<BattleTower>(), t => Assert.Contains(t.transform.Cast<Transform>(), c => c.name == "RepairIndicator(Clone)"));
         Assert.Empty(errors);
+
+        // A tower that can't be had leaves its site empty and the rest loads; a tower named with a suffix keeps its place and health.
+        var tower = Site(11).occupant;
+        var index = 0;
+        BattleTowerSite.DeserializeAllSites(new[] { "SITES", "4|NoSuchTower-10-False-0-False", "11|ArcherTower-North-7-False-0-False", "ENDLIST" }, ref index);
+        Assert.Same(tower, Site(11).occupant);
+        Assert.Equal(7, tower.healthPoints);
+
+        // A reserve saved without the units out in the field is never below zero.
+        var queue = Battle.playerQueues[0];
+        queue.amountDeployed = 2;
+        queue.ClearAllUnits();
+        index = 1;
+        Assert.Equal(0, (int)BattleQueue.DeserializeQueues(BattleQueue.SerializeQueues(new[] { queue }, "PLAYERS", true).Split('\n'), ref index)[0].totalAmount);
     }
 
     [Fact]
@@ -114,6 +128,9 @@ public class BattleTests : BattleWorld
     public void TheAttackButtonStartsABattleAgainstTheTargetBase()
     {
         StartMain();
+        // Slots past the most there can be are not added.
+        for (var i = 0; i < 11; i++) Battle.AddGroundUnitButton();
+        Assert.Equal(20, Battle.groundUnitsPerTeam);
         Assert.False(Battle.isBattleUnderway);
         Do("tap AttackButton(Clone)");
         Assert.True(Battle.isBattleUnderway);
@@ -417,7 +434,10 @@ public class BattleEndTests : BattleWorld
         StartMain();
         Attack(2);
         Seconds(2);
+        // An arrow has just hit an enemy: the withdrawal holds all the same.
+        Battle.lastTimeEnemyWasAttacked = Time.time;
         Do("tap WithdrawButton");
+        Frames(1);
         Assert.True(Battle.hasPlayerWithdrawn);
         Assert.Equal("Player Withdraw: 59", Battle.battleStateIndicator.text);
         Assert.All(Soldiers(true), s => Assert.True(s.isWithdrawing));
@@ -441,6 +461,26 @@ public class BattleEndTests : BattleWorld
         Assert.False(Battle.isBattleUnderway);
         Assert.Empty(Soldiers(true));
         Assert.Equal(3, Battle.playerQueues[0].amountRemaining);
+    }
+
+    [Fact]
+    public void AWonDefenceEndsSixtySecondsOnWhenBothSidesWithdrewTogether()
+    {
+        StartMain();
+        CapGameManager.instance.enterprises[1].SetQuantity(1);
+        CapGameManager.instance.competitors[0].SetDestroyed();
+        Frames(2);
+        EnemyAttackTimer.DoEnemyAttack(1);
+        Seconds(0.5f);
+        Do("key Q");
+        RunUntil(() => Battle.enemyQueues.All(q => q.amountDeployed >= q.totalAmount), 30);
+        Soldiers(true)[0].GetComponent<NavMeshAgent>().speed = 0;
+        foreach (var enemy in Soldiers(false)) enemy.ApplyDamage(1e6);
+        Frames(2);
+        Assert.True(Battle.victorySign.activeSelf);
+        Seconds(61);
+        Assert.False(Battle.isBattleUnderway);
+        Assert.Empty(errors);
     }
 
     [Fact]
