@@ -211,9 +211,8 @@ public class ButtonIn3D : MonoBehaviour
         }
 
         Vector3 cameraOffset = transform.position;
-        // Depth for ScreenToWorldPoint, taken as the negated sum of both Z values; this matches
-        // the camera-to-object distance only for one arrangement of signs along Z.
-        float dist = -cameraOffset.z - inputCamera.transform.position.z;
+        // Depth for ScreenToWorldPoint: the camera-to-object distance along Z.
+        float dist = cameraOffset.z - inputCamera.transform.position.z;
         mousePos.z = dist;
 
         mousePos = inputCamera.ScreenToWorldPoint(mousePos);
@@ -317,7 +316,7 @@ public class ButtonIn3D : MonoBehaviour
                 if (Input.GetTouch(i).phase == TouchPhase.Began || !setOnlyOnDown)
                 {
                     holdOffset = Input.GetTouch(i).position;
-                    holdOffset.z = -transform.position.z - inputCamera.transform.position.z;
+                    holdOffset.z = transform.position.z - inputCamera.transform.position.z;
                     holdOffset = inputCamera.ScreenToWorldPoint(holdOffset);
                     holdOffset -= transform.position;
                     // holdOffset is the grab point relative to the object in world XY, so dragging
@@ -329,10 +328,10 @@ public class ButtonIn3D : MonoBehaviour
                 }
             }
 
-            if (i == wasHeldIndex && wasHeld)
+            if (i == wasHeldIndex && wasHeld && (!setOnlyOnDown || Input.GetTouch(i).phase == TouchPhase.Began))
             {
                 holdPosition = Input.GetTouch(i).position;
-                holdPosition.z = -transform.position.z - inputCamera.transform.position.z;
+                holdPosition.z = transform.position.z - inputCamera.transform.position.z;
                 holdPosition = inputCamera.ScreenToWorldPoint(holdPosition);
 
                 // set every time we successfully click now that this is potentially a button as well as a drag with "isOneAtATimeDrag"
@@ -356,7 +355,7 @@ public class ButtonIn3D : MonoBehaviour
                 wasHeld = true;
 
                 holdOffset = Input.mousePosition;
-                holdOffset.z = -transform.position.z - inputCamera.transform.position.z;
+                holdOffset.z = transform.position.z - inputCamera.transform.position.z;
                 holdOffset = inputCamera.ScreenToWorldPoint(holdOffset);
                 holdOffset -= transform.position;
                 holdOffset.z = 0;
@@ -372,7 +371,7 @@ public class ButtonIn3D : MonoBehaviour
             if (wasHeld)
             {
                 holdPosition = Input.mousePosition;
-                holdPosition.z = -transform.position.z - inputCamera.transform.position.z;
+                holdPosition.z = transform.position.z - inputCamera.transform.position.z;
                 holdPosition = inputCamera.ScreenToWorldPoint(holdPosition);
 
                 // set every time we successfully click now that this is potentially a button as well as a drag with "isOneAtATimeDrag"
@@ -402,7 +401,11 @@ public class ButtonIn3D : MonoBehaviour
             }
         }
 
-        wasHeld = false;
+        // A tap query finds no new press here; a drag still in progress stays held.
+        if (!setOnlyOnDown)
+        {
+            wasHeld = false;
+        }
 
         return false;
     }

@@ -142,9 +142,8 @@ public class CameraFollowSmooth : MonoBehaviour
         float finalHeight = target.position.y + heightFromTarget + positionOffset.y;
         if (avoidRange != 0 && finalHeight >= (avoidHeight - avoidRange) && finalHeight <= (avoidHeight + avoidRange))
         {
-            // The midpoint sits at avoidHeight + avoidRange/2 rather than at avoidHeight itself.
-            // With height 0 and range 4, 1.9 snaps to -4 and 2.1 snaps to 4.
-            float avoidMidpoint = avoidHeight + (avoidRange / 2f);
+            // With height 0 and range 4, -1.9 snaps to -4 and 1.9 snaps to 4.
+            float avoidMidpoint = avoidHeight;
 
             if (finalHeight > avoidMidpoint)
             {
@@ -221,9 +220,7 @@ public class CameraFollowSmooth : MonoBehaviour
 
         if (terrainToKeepAbove)
         {
-            // Samples the terrain under the current camera, not under the new position, so it lags
-            // by one frame.
-            float terrainHeightPlusOne = terrainToKeepAbove.SampleHeight(transform.position) + 1;
+            float terrainHeightPlusOne = terrainToKeepAbove.SampleHeight(finalPosition) + 1;
             if (terrainHeightPlusOne > finalPosition.y)
             {
                 finalPosition.y = terrainHeightPlusOne;
@@ -253,10 +250,9 @@ public class CameraFollowSmooth : MonoBehaviour
             Vector3 trueRight = target.right;
             trueRight.y = 0;
 
-            // lookAtOffset.x is applied along the flattened forward and z along the flattened
-            // right, so x and z swap roles compared with local space.
-            finalLookAtOffset = lookAtOffset.x * trueForward;
-            finalLookAtOffset += lookAtOffset.z * trueRight;
+            // x along the flattened right, y straight up and z along the flattened forward.
+            finalLookAtOffset = lookAtOffset.x * trueRight + lookAtOffset.y * Vector3.up;
+            finalLookAtOffset += lookAtOffset.z * trueForward;
         }
 
         Quaternion lookRotation = Quaternion.LookRotation((target.position + finalLookAtOffset) - transform.position);

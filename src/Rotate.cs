@@ -17,8 +17,7 @@ public class Rotate : MonoBehaviour
 		}
 		newRotation += rotationRate*Time.deltaTime;
 		
-		// Gets a copy of the vector, so newRotation is left unchanged.
-		ClampAngles(newRotation);
+		ClampAngles(ref newRotation);
 		
 		if (useLocalEulers)
 		{
@@ -34,7 +33,7 @@ public class Rotate : MonoBehaviour
 	/// Brings each angle into the 0 to 360 range with a single step, so only values less than 360
 	/// beyond it are fixed.
 	/// </summary>
-	private void ClampAngles(Vector3 angles)
+	private void ClampAngles(ref Vector3 angles)
 	{
 		if (angles.x < 0)
 		{

@@ -70,8 +70,8 @@ public class TapTarget : MonoBehaviour {
 	}
 
 	IEnumerator Reset(){
-		// Waiting zero seconds only delays one frame; a second Reset still runs to the end.
-		if (isResetting) yield return new WaitForSeconds(0);
+		// A Reset already under way is left to finish alone.
+		if (isResetting) yield break;
 		isResetting = true;
 		GetComponent<Renderer>().enabled = false;
 		// The range is 1 to 1, so the hidden time is always one second.

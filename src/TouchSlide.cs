@@ -28,8 +28,9 @@ public class TouchSlide : MonoBehaviour {
 		if (Input.touchCount == 1)
 		{
 			Touch touch = Input.GetTouch(0);
-			if (touch.phase == TouchPhase.Began)
-				lastTouchPosition = touch.position;
+			// A touch whose first frame ran no physics step starts from where it began.
+			if (touch.phase == TouchPhase.Began || lastTouchPosition.x == -1)
+				lastTouchPosition = touch.position - touch.deltaPosition;
 			else if (touch.phase == TouchPhase.Moved)
 			{
 				Vector3 currentTouch = touch.position;
@@ -52,7 +53,7 @@ public class TouchSlide : MonoBehaviour {
 			lastMousePosition = Input.mousePosition;
 		}
 		else
-			lastMousePosition = new Vector3(-1, -1, -1);
+			lastMousePosition = lastTouchPosition = new Vector3(-1, -1, -1);
 	}
 
 	void UpdatePosition(Vector3 deltaPosition)

@@ -57,16 +57,31 @@ public class ComponentTests : World
     public void DragableButtonIn3DFollowsThePointerWhileHeld()
     {
         MakeCamera(new Vector3(0, 0, -10));
-        var button = MakeButton("Handle", Vector3.zero);
+        var button = MakeButton("Handle", new Vector3(0, 0, 5));
         button.isDragable = true;
         Frames(1);
         Engine.MoveMouse(Player.ScreenPointOf("Handle").Value);
         Engine.MouseButton(0, true);
         Frames(1);
-        Engine.MoveMouse(Camera.main.WorldToScreenPoint(new Vector3(2, 1, 0)));
+        Engine.MoveMouse(Camera.main.WorldToScreenPoint(new Vector3(2, 1, 5)));
         Frames(1);
         Assert.Equal(2, button.transform.position.x, 1);
         Assert.Equal(1, button.transform.position.y, 1);
+        // Asking for a tap while the drag goes on neither taps nor drops the drag.
+        Assert.False(button.IsTapped());
+        Engine.MoveMouse(Camera.main.WorldToScreenPoint(new Vector3(3, 1, 5)));
+        Frames(1);
+        Assert.Equal(3, button.transform.position.x, 1);
+        Engine.MouseButton(0, false);
+        Frames(1);
+        // A finger drag taps on its first frame only.
+        Engine.Touches(new Touch { position = Camera.main.WorldToScreenPoint(button.transform.position), phase = TouchPhase.Began });
+        Assert.True(button.IsTapped());
+        Frames(1);
+        Engine.Touches(new Touch { position = Camera.main.WorldToScreenPoint(new Vector3(0, 1, 5)), phase = TouchPhase.Moved });
+        Assert.False(button.IsTapped());
+        Frames(1);
+        Assert.Equal(0, button.transform.position.x, 1);
     }
 
     [Fact]

@@ -200,6 +200,16 @@ public class ComponentTests2 : World
     }
 
     [Fact]
+    public void TheSpinnerFadesItsNeighboursByTheirDistanceInNumbers()
+    {
+        var spinner = MakeSpinner(0, 9, 5);
+        spinner.GetComponent<BoxCollider>().size = new Vector3(1, 0.5f, 1);
+        Frames(1);
+        var texts = Below(spinner.transform).Select(t => t.GetComponent<TextMesh>()).Where(t => t != null).OrderByDescending(t => t.transform.position.y);
+        Assert.Equal(new[] { 0, 0.5, 1, 0.5, 0 }, texts.Select(t => System.Math.Round(t.GetComponent<Renderer>().material.color.a, 2)));
+    }
+
+    [Fact]
     public void TheSpinnerWrapsAroundItsEnds()
     {
         var spinner = MakeSpinner(1, 12, 12);
@@ -502,6 +512,16 @@ public class ComponentTests2 : World
         Frames(2);
         Engine.MouseButton(0, false);
         Assert.Equal(-10, map.transform.position.x);
+        // A touch that begins on a frame with no physics step slides from where it began.
+        Time.fixedDeltaTime = 1;
+        Engine.Touches(new Touch { position = new Vector2(500, 300), phase = TouchPhase.Began });
+        Frames(1);
+        Time.fixedDeltaTime = 0.02f;
+        Engine.Touches(new Touch { position = new Vector2(500 - Screen.width / 10f, 300), deltaPosition = new Vector2(-Screen.width / 10f, 0), phase = TouchPhase.Moved });
+        Frames(2);
+        Engine.Touches();
+        Frames(1);
+        Assert.Equal(-4, map.transform.position.x, 3);
     }
 
     // ---- C11: toggles and sounds ----

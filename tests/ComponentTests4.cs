@@ -294,10 +294,14 @@ public class ComponentTests4 : World
         Assert.True(balloon.GetComponent<AudioSource>().isPlaying);
         Seconds(0.5f);
         Assert.Equal(Vector3.zero, balloon.transform.localScale);
-        Seconds(1.1f);
+        Seconds(0.8f);
         Assert.Equal(Vector3.one, balloon.transform.localScale);
         Assert.False(explosion.activeSelf);
         Assert.Equal(-5, balloon.transform.position.y, 0);
+        // It comes back once and stays where it came back.
+        var back = balloon.transform.position.x;
+        Seconds(0.5f);
+        Assert.Equal(back, balloon.transform.position.x);
     }
 
     [Fact]

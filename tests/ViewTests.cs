@@ -179,6 +179,12 @@ public class ViewTests : World
         Assert.Equal((target.transform.position - camera.transform.position).normalized.ToString(), camera.transform.forward.ToString());
         Assert.Equal(new Vector3(1, 0, 23), marker.transform.position);
         Assert.Equal(camera.transform.position.x, skyline.transform.position.x, 2);
+        // A look-at offset relative to the target's facing: x to its right, y up, z ahead.
+        target.transform.eulerAngles = new Vector3(0, 90, 0);
+        follow.lookAtOffset = new Vector3(1, 3, 2);
+        follow.makeLookAtOffsetForwardVectorRelative = true;
+        Seconds(5);
+        Assert.Equal((target.transform.position + new Vector3(2, 3, -1) - camera.transform.position).normalized.ToString(), camera.transform.forward.ToString());
 
         var shake = camera.gameObject.AddComponent<ShakeCamera>();
         follow.enabled = false;
@@ -215,10 +221,10 @@ public class ViewTests : World
         follow.moveUpWhenTargetObstructed = false;
         follow.avoidHeight = 0;
         follow.avoidRange = 4;
-        follow.heightFromTarget = 1.9f;
+        follow.heightFromTarget = -1.9f;
         Seconds(5);
         Assert.Equal(-4, camera.transform.position.y, 1);
-        follow.heightFromTarget = 2.1f;
+        follow.heightFromTarget = 1.9f;
         Seconds(5);
         Assert.Equal(4, camera.transform.position.y, 1);
     }
