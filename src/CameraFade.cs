@@ -20,6 +20,7 @@ public class CameraFade : MonoBehaviour
     public GUIStyle backgroundStyle = new GUIStyle();    		// Style for background tiling
     public float fadeDelay;
     public System.Action onFadeFinish;
+    int lastFadeFrame = -1;	// OnGUI runs for several GUI events a frame; the fade steps once a frame
 
     static bool hasFinishedFade;
     static bool isClearing;
@@ -72,8 +73,9 @@ public class CameraFade : MonoBehaviour
 
             SetScreenOverlayColor(instance.targetScreenOverlayColor);
         }
-        else if (!hasFinishedFade && Time.realtimeSinceStartup > instance.fadeDelay)
+        else if (!hasFinishedFade && Time.realtimeSinceStartup > instance.fadeDelay && instance.lastFadeFrame != Time.frameCount)
         {
+            instance.lastFadeFrame = Time.frameCount;
             // while a fade is in progress, simply change the current color value according to the delta-color value
             Color newColor = instance.deltaColor * Time.deltaTime;
             // Finished once the remaining alpha gap is smaller than this frame's step, so the

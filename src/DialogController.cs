@@ -64,9 +64,8 @@ public class DialogController : MonoBehaviour {
 			bubble.transform.position = character.position;
 			if (character.characterPrefab.GetComponent<Collider>())
 			{
-				// bounds.max.y is a world height, so adding it to position lifts the bubble above
-				// the collider's top only when the character sits at y 0.
-				bubble.transform.position = character.position + new Vector3(0,character.characterPrefab.GetComponent<Collider>().bounds.max.y,0);
+				// bounds.max.y is a world height: the bubble sits at the collider's top.
+				bubble.transform.position = new Vector3(character.position.x,character.characterPrefab.GetComponent<Collider>().bounds.max.y,character.position.z);
 			}
 			bubble.transform.parent = character.characterPrefab.transform;
 			// FixedUpdate finds the bubble by this exact child name.
@@ -124,11 +123,11 @@ public class DialogController : MonoBehaviour {
 			dialogArray[currentDialog].objectToActivate.SetActive(true);
 		}
 		
-		// startDelay is subtracted on every line, so each line lasts startDelay plus
-		// textDisplayDuration, 6s with defaults.
+		// textDisplayStartTime stays startDelay before the line's start, so the delay is waited
+		// once and each line lasts textDisplayDuration.
 		if (Time.time-startDelay > textDisplayStartTime+textDisplayDuration)
 		{
-			textDisplayStartTime = Time.time;
+			textDisplayStartTime = Time.time-startDelay;
 			currentDialog++;
 		}
 	}

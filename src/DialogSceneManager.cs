@@ -35,8 +35,8 @@ public class DialogSceneManager : MonoBehaviour {
 	}
 	
 	void Update () {
-		// dialogController is null if loading failed, and Skip would then throw.
-		if ( skipButton && skipButton.IsTapped() )
+		// dialogController is null if loading failed; there is then no dialog to skip.
+		if ( dialogController && skipButton && skipButton.IsTapped() )
 		{
 			dialogController.Skip();
 		}

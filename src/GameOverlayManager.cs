@@ -61,9 +61,9 @@ public class GameOverlayManager : MonoBehaviour {
 				
 				// The character was just parented last, so Find returns an earlier child with the
 				// same name when one exists. The character takes that child's world position, and
-				// the child is destroyed.
+				// the child is destroyed. With no earlier child Find returns the character itself.
 				Transform dialogCharacter = introOverlay.transform.Find(DialogCharacterName);
-				if (dialogCharacter) {
+				if (dialogCharacter && dialogCharacter != character.transform) {
 					character.transform.position = dialogCharacter.position;
 					
 					GameObject.Destroy(dialogCharacter.gameObject);
@@ -98,7 +98,7 @@ public class GameOverlayManager : MonoBehaviour {
 	}
 	
 	public static IEnumerator HideIntroOverlay() {
-		if (introOverlay) {
+		if (introOverlay && introOverlay.activeSelf) {
 			isSequenceRunning = true;
 
 			// y 18 is the hide position used by all three overlays. The half-second wait lets

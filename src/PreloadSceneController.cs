@@ -25,7 +25,7 @@ public class PreloadSceneController : MonoBehaviour {
             loadingDetailsText.text = loadPhase + "\n" + GetLoadTimeString();
         }
 
-        if (loadingItemText && sceneLoader.loadIndex < sceneLoader.prefabList.Length)
+        if (loadingItemText && sceneLoader && sceneLoader.loadIndex < sceneLoader.prefabList.Length)
         {
             loadingItemText.text = "[" + (sceneLoader.loadIndex + 1) + "/" +
                                    sceneLoader.prefabList.Length + "] " + sceneLoader.nextLoadObjectName;
@@ -56,8 +56,8 @@ public class PreloadSceneController : MonoBehaviour {
 
     private float totalSeconds
     {
-        // Uses only minutes and seconds of the clock, so it wraps back to 0 every hour.
-        get { return DateTime.Now.Minute * 60 + DateTime.Now.Second + (0.001f * DateTime.Now.Millisecond); }
+        // Real time since the start, read once, so it does not wrap at the top of the hour.
+        get { return Time.realtimeSinceStartup; }
     }
 
     private void SetDeltaTime()

@@ -441,6 +441,13 @@ public class ComponentTests4 : World
         Assert.Equal(new Vector3(-3, 1, 0), chef.transform.position);
         Frames(1);
         Assert.Same(chef.transform, intro.transform.Find("DialogCharacter"));
+        // With no earlier character the new one stays.
+        UnityEngine.Object.Destroy(chef);
+        Frames(1);
+        var cook = Make("Cook");
+        GameOverlayManager.SetIntroOverlayAttributes("Day 2", string.Empty, null, cook);
+        Frames(1);
+        Assert.Same(cook.transform, intro.transform.Find("DialogCharacter"));
 
         var readout = Make("Shares", g => { var s = g.GetComponent<ShareTest>(); s.careerEarnings = 4e12; s.sessionEarnings = 3e12; }, typeof(TextMesh), typeof(ShareTest));
         Frames(1);

@@ -156,7 +156,10 @@ public class SceneFlowTests : World
         Frames(1);
         Assert.Equal(TransparencySortMode.Perspective, Camera.main.transparencySortMode);
         Assert.InRange(FadeAlpha, 0.9f, 1f);
-        Seconds(3.8f);
+        // The GUI calls OnGUI for its layout and its repaint events; the 2 s fade steps once a frame.
+        for (var i = 0; i < 30; i++) { UnityEngine.Object.FindObjectOfType<CameraFade>().SendMessage("OnGUI"); Frames(1); }
+        Assert.InRange(FadeAlpha, 0.4f, 0.6f);
+        Seconds(2.8f);
         Assert.Equal(0, FadeAlpha);
         Assert.Equal("SplashScene", Application.loadedLevelName);
         Seconds(1.5f);
@@ -370,8 +373,12 @@ public class SceneFlowTests : World
         });
         Engine.LoadLevelNow("LevelScene");
         Frames(1);
+        Do("key JoystickButton0");
+        Seconds(0.6f);
         UnityEngine.Object.FindObjectOfType<GameOverlayManager>().StartCoroutine(GameOverlayManager.DoWinSequence());
         Frames(1);
+        // Joystick button 0 once the intro is gone leaves the win sequence running.
+        Do("key JoystickButton0");
         Assert.True(GameOverlayManager.winOverlay.activeSelf);
         Assert.DoesNotContain("stars", Do("show"));
         Seconds(4.4f);
