@@ -166,7 +166,7 @@ public class Civilian : MonoBehaviour {
 			// finishes within 0.5 degrees.
 			euler.y = Mathf.LerpAngle(euler.y, nextHeading, .1f);
 			transform.eulerAngles = euler;
-			if (Mathf.Abs(euler.y - nextHeading) < .5f) {
+			if (Mathf.Abs(Mathf.DeltaAngle(euler.y, nextHeading)) < .5f) {
 				state = State.Walking;
 			}
 			break;
@@ -245,7 +245,7 @@ public class Civilian : MonoBehaviour {
 				state = State.Walking;
 			}
 			else {
-				state = State.Turning;
+				SetNewTurnDirection();
 			}
 		}
 	}

@@ -203,6 +203,7 @@ public class ColorSwitcher : MonoBehaviour {
 			colorList.Add(c);
 		}
 		colorSwitchSet.colorArray = colorList.ToArray();
+		colorSwitchSet.textureArray = new Texture[0];
 		colorSwitchSetList.Add(colorSwitchSet);
 		
 		colorSwitchSets = colorSwitchSetList.ToArray();

@@ -204,6 +204,7 @@ public class EffectTrigger : MonoBehaviour {
 			} else if (type == Effect.Mine) {
 				AudioSource.PlayClipAtPoint (mineSound, transform.position);
 
+				GetComponent<Collider>().enabled = false;
 				ExplodeMine (otherDynamicObject);
 			} else if (type == Effect.SlowMotion) {
 				AudioSource.PlayClipAtPoint (treasureSound, transform.position);

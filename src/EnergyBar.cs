@@ -15,8 +15,8 @@ public class EnergyBar : MonoBehaviour
     Vector2 [] uvArray;
 
 	void Start () {
-		// Simple mode never reads the mesh, so uvArray stays null and only the offset path may be
-		// used.
+		// Simple mode never reads the mesh; UpdateTextureCoords reads it if the mode is switched
+		// off later.
 		if (useSimpleMode) {
 			return;
 		}
@@ -43,6 +43,10 @@ public class EnergyBar : MonoBehaviour
 			// An offset of 1 - p gives 0 when full; at p = 0.25 the texture shifts by 0.75.
 			GetComponent<Renderer>().material.SetTextureOffset("_MainTex", new Vector2( 0f, 1.0f - clampedPercentage));	// works
 		} else {
+			if (uvArray == null) {
+				meshFilter = GetComponent<MeshFilter>();
+				uvArray = meshFilter.mesh.uv;
+			}
 			uvArray[0].y = -clampedPercentage;
 			uvArray[2].y = -clampedPercentage;
 			uvArray[1].y = 1.0f - clampedPercentage;

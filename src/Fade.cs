@@ -17,6 +17,7 @@ public class Fade : MonoBehaviour {
 	
 	public Shader fadeShader;
 	private Shader originalShader;
+	private System.Collections.Generic.Dictionary<Renderer, Shader> originalShaders = new System.Collections.Generic.Dictionary<Renderer, Shader>();
 	
 	/// <summary>
 	/// -1 means not started; the first Update sets it.
@@ -34,13 +35,16 @@ public class Fade : MonoBehaviour {
 
 	void SetColorRecursive(Transform target, Color targetColor) {
 		if (fadeShader && target.GetComponent<Renderer>()) {
-			// The original shader comes back only when the start colour is reapplied; any other
-			// colour uses fadeShader.
+			// Each renderer's own shader comes back only when the start colour is reapplied; any
+			// other colour uses fadeShader.
 			if (targetColor == StartColor) {
-				if (originalShader) {
-					target.GetComponent<Renderer>().material.shader = originalShader;
+				if (originalShaders.ContainsKey(target.GetComponent<Renderer>())) {
+					target.GetComponent<Renderer>().material.shader = originalShaders[target.GetComponent<Renderer>()];
 				}
 			} else {
+				if (!originalShaders.ContainsKey(target.GetComponent<Renderer>())) {
+					originalShaders[target.GetComponent<Renderer>()] = target.GetComponent<Renderer>().material.shader;
+				}
 		 		target.GetComponent<Renderer>().material.shader = fadeShader;
 			}
 		}
@@ -67,7 +71,7 @@ public class Fade : MonoBehaviour {
 			}
 		}
 		
-		for (int i = 0; i < target.childCount; i++) {
+		for (int i = 0; fadeChildren && i < target.childCount; i++) {
 			SetColorRecursive(target.GetChild(i), targetColor);
 		}
 	}

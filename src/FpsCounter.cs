@@ -62,9 +62,9 @@ public class FpsCounter : MonoBehaviour {
 			GUI.color = new Color(0.0f, 0.0f, 0.0f, 1.0f);
 			
 			GUI.Label(rect,fspText);
-			// For the top-left rect, this moves the corner from (2,2) to (0,0). The white text
-			// then sits 2 px up and left of the black copy.
-			rect.min=new Vector2(0.0f,0.0f);
+			// The white text sits 2 px up and left of the black copy, e.g. at (0,0) for the
+			// top-left rect at (2,2).
+			rect.position-=new Vector2(2.0f,2.0f);
 			
 			GUI.color = new Color(1.0f,1.0f,1.0f,1.0f);
 			GUI.Label(rect, fspText);

@@ -70,7 +70,7 @@ public class GuiLinearIndicator : MonoBehaviour {
 			GUI.BeginGroup(new Rect(x, y+((1.0f-percentageToDraw)*h), w, h));
 		}		
 	
-		GUI.contentColor = new Color(1.0f,0f,0f,1.0f);
+		GUI.color = color;
 		
 		if(direction==IndicatorDirection.LeftToRight)
 		{

@@ -27,8 +27,8 @@ public class PrefabLoader : MonoBehaviour
 	    if (randomize)
 	    {
         	var objects = Resources.LoadAll<GameObject>(resourcesPath);
-            // An empty folder makes objects empty, and indexing it throws before the null check.
-            o = objects[Random.Range(0, objects.Length)];
+            // An empty folder gives no object, which the null check below reports.
+            o = objects.Length > 0 ? objects[Random.Range(0, objects.Length)] : null;
 
             if (!o)
             {

@@ -78,8 +78,7 @@ public class RandomColorFromArray : MonoBehaviour
 
 		}
 		
-		// Runs for the full hierarchy when recurse is false too.
-		for (int i=0; i<targetObject.transform.childCount; i++)
+		for (int i=0; recurse && i<targetObject.transform.childCount; i++)
 		{
 			AssignColorToGameObject(targetObject.transform.GetChild(i).gameObject);
 		}

@@ -60,8 +60,8 @@ public class StickyParticles : MonoBehaviour
 			yield break;
 
 		isReducing = true;
-		// EnableEmissionAtRate sets stopReducingEmission to end the loop early, but the system is
-		// still stopped when the loop exits.
+		// EnableEmissionAtRate sets stopReducingEmission to end the loop early; the system it
+		// restarted then keeps playing.
 		stopReducingEmission = false;
 		float reductionRate = startingEmissionRate / (float)interval;
 		while (!stopReducingEmission && GetComponent<ParticleSystem>().emissionRate > 1.0f)
@@ -70,7 +70,8 @@ public class StickyParticles : MonoBehaviour
 			yield return new WaitForFixedUpdate();
 		}
 
-		GetComponent<ParticleSystem>().Stop();
+		if (!stopReducingEmission)
+			GetComponent<ParticleSystem>().Stop();
 		isReducing = false;
 	}
 

@@ -297,7 +297,9 @@ public class ComponentTests2 : World
         var car = Painted("Car", "Body");
         var wheel = Painted("Wheel", "Rubber");
         wheel.transform.parent = car.transform;
-        car.AddComponent<RandomColorFromArray>().colorArray = new[] { Color.yellow, Color.cyan };
+        var paint = car.AddComponent<RandomColorFromArray>();
+        paint.colorArray = new[] { Color.yellow, Color.cyan };
+        paint.recurse = true;
         Frames(1);
         Assert.Equal(Color.blue, ColorOf(forced));
         Assert.Contains(ColorOf(random), new[] { Color.red, Color.green, Color.blue });
@@ -324,6 +326,9 @@ public class ComponentTests2 : World
         switcher.SwitchColor(3);
         Assert.Equal(Color.white, ColorOf(house, 0));
         Assert.Contains(errors, e => e.Contains("parse color error: sky blue"));
+        // The file's set has no textures; the next colour wraps round to the first.
+        switcher.Increment();
+        Assert.Equal(0, switcher.currentColorIndex);
     }
 
     [Fact]
@@ -354,6 +359,22 @@ public class ComponentTests2 : World
         Assert.Equal(0.5f, label.GetComponent<TextMesh>().color.a, 1);
         Seconds(1.5f);
         Assert.True(label == null, "faded and gone");
+
+        // A fade over a parent with no renderer swaps its children's shaders and gives each its own back;
+        // with fadeChildren off they are left alone.
+        var glass = Shader.Find("Glass");
+        var sign = Make("Sign", g => { var f = g.AddComponent<Fade>(); f.fadeShader = Shader.Find("Fade"); f.StartColor = Color.white; f.EndColor = Color.clear; f.EndTime = 1; });
+        var pane = Painted("Pane", "Glass");
+        pane.GetComponent<Renderer>().material.shader = glass;
+        pane.transform.parent = sign.transform;
+        Seconds(0.5f);
+        Assert.Equal("Fade", pane.GetComponent<Renderer>().material.shader.name);
+        sign.GetComponent<Fade>().ResetAndStart();
+        Assert.Same(glass, pane.GetComponent<Renderer>().material.shader);
+        sign.GetComponent<Fade>().fadeChildren = false;
+        Seconds(1.5f);
+        Assert.Same(glass, pane.GetComponent<Renderer>().material.shader);
+        Assert.Equal(Color.white, ColorOf(pane));
 
         // A slide up on the dimmer's pad lightens the target's tint, down to none; a slide down darkens it to half.
         var lamp = Painted("Lamp", "Glow");

@@ -113,6 +113,12 @@ public class ComponentTests3 : World
         Assert.Equal(5, system.emissionRate);
         Assert.Equal(2.5f, system.startSpeed);
         Assert.True(system.isPlaying);
+        // Started again while still slowing down, it keeps playing.
+        hose.GetComponent<StickyParticles>().ReduceEmissionsOverTime(1);
+        Seconds(0.2f);
+        hose.GetComponent<StickyParticles>().EnableEmissionAtRate(1);
+        Seconds(0.2f);
+        Assert.True(system.isPlaying);
         Assert.Empty(errors);
     }
 
@@ -232,6 +238,14 @@ public class ComponentTests3 : World
         b.transform.position = new Vector3(5, 0, 0);
         for (var i = 0; i < 150 && a.state == Civilian.State.Turning; i++) Frames(1);
         Assert.Equal(270, a.transform.eulerAngles.y, 0);
+        // Facing east and turned away to face north (heading 0), it ends its turn there.
+        a.transform.eulerAngles = new Vector3(0, 90, 0);
+        b.transform.position = a.transform.position + new Vector3(0, 0, -0.5f);
+        Frames(1);
+        Assert.Equal(Civilian.State.Turning, a.state);
+        b.transform.position = new Vector3(5, 0, 0);
+        for (var i = 0; i < 150 && a.state == Civilian.State.Turning; i++) Frames(1);
+        Assert.NotEqual(Civilian.State.Turning, a.state);
     }
 
     [Fact]
