@@ -451,17 +451,17 @@ public class CapGameManager : MonoBehaviour
             // first. Levels past the last child are clamped by the callers.
             foreach (GameObject building in buildings)
             {
-                GameObject instance         = (GameObject)GameObject.Instantiate(building);
-                instance.transform.parent   = site.transform;
+                GameObject buildingCopy     = (GameObject)GameObject.Instantiate(building);
+                buildingCopy.transform.parent = site.transform;
                 
-                instance.transform.localPosition = Vector3.zero;
-                instance.transform.localEulerAngles = Vector3.zero;
-                instance.name               += "Player";
+                buildingCopy.transform.localPosition = Vector3.zero;
+                buildingCopy.transform.localEulerAngles = Vector3.zero;
+                buildingCopy.name           += "Player";
                 
-                Utilities.ChangeTagRecursive(instance, "Player");
+                Utilities.ChangeTagRecursive(buildingCopy, "Player");
                 
                 // turn off the building until further notice...
-                instance.SetActive(false);
+                buildingCopy.SetActive(false);
             }
         }
         
@@ -529,17 +529,17 @@ public class CapGameManager : MonoBehaviour
             {
                 foreach (GameObject building in buildings)
                 {
-                    GameObject instance         = (GameObject)GameObject.Instantiate(building);
-                    instance.transform.parent   = site.transform;
+                    GameObject buildingCopy     = (GameObject)GameObject.Instantiate(building);
+                    buildingCopy.transform.parent = site.transform;
 
-                    instance.transform.localPosition = Vector3.zero;
-                    instance.transform.localEulerAngles = Vector3.zero;
-                    instance.name               += "Competitor";
+                    buildingCopy.transform.localPosition = Vector3.zero;
+                    buildingCopy.transform.localEulerAngles = Vector3.zero;
+                    buildingCopy.name           += "Competitor";
 
-                    Utilities.ChangeTagRecursive(instance, "Untagged");
+                    Utilities.ChangeTagRecursive(buildingCopy, "Untagged");
 
                     // turn off the building until further notice...
-                    instance.SetActive(false);
+                    buildingCopy.SetActive(false);
                 }
             }
 
@@ -952,18 +952,18 @@ public class CapGameManager : MonoBehaviour
     /// </summary>
     public static int GetHighestPlayerActiveSiteIndex()
     {
-        int count = 0;
+        int highestIndex = 0;
         for(int i=0;i<instance.buildingSites.Length;i++)
         {
-            int buildingToUse = GetActiveBuildingIndexAtSite(instance.buildingSites[i]);
+            int activeBuildingIndex = GetActiveBuildingIndexAtSite(instance.buildingSites[i]);
             
-            if(buildingToUse >= 0)
+            if(activeBuildingIndex >= 0)
             {
-                count = i;
+                highestIndex = i;
             }
         }
         
-        return count;        
+        return highestIndex;        
     }
 
     /// <summary>
@@ -1935,9 +1935,9 @@ public class CapGameManager : MonoBehaviour
         exportString += instance.Serialize();
         // Encode emits only hex digits, so the payload holds no '-', and import can split on '-'
         // and take part 1.
-        string base64exportString = "BEGIN EXPORT -" + Encode(exportString) + "- END EXPORT";
-        SendStringToClipboard(base64exportString);
-        Debug.Log("EXPORT: " + base64exportString);
+        string exportText = "BEGIN EXPORT -" + Encode(exportString) + "- END EXPORT";
+        SendStringToClipboard(exportText);
+        Debug.Log("EXPORT: " + exportText);
     }
     
     /// <summary>
@@ -2452,14 +2452,14 @@ public class CapGameManager : MonoBehaviour
             earningsSinceLastReset = Convert.ToDouble( lines[i++]);        
             
             // Older saves hold only the tutorial number; resets then keep their current value.
-            string[] resetLines = lines[i++].Split('|');
-            if (resetLines.Length >= 1)
+            string[] tutorialAndResets = lines[i++].Split('|');
+            if (tutorialAndResets.Length >= 1)
             {
-                currentTutorial = Convert.ToInt32(resetLines[0]);
+                currentTutorial = Convert.ToInt32(tutorialAndResets[0]);
             }
-            if (resetLines.Length >= 2)
+            if (tutorialAndResets.Length >= 2)
             {
-                numberOfInvestorResets = Convert.ToInt32(resetLines[1]);
+                numberOfInvestorResets = Convert.ToInt32(tutorialAndResets[1]);
             }
             
             if(showDebug)
