@@ -102,8 +102,6 @@ public class Achievement : MonoBehaviour {
 
 	public override string ToString()
 	{
-		string output = name + " - " + description + " - " + cost + " - " + type + " - " + targetEnterprise + " - " + modifier;
-
-		return output;
+		return name + " - " + description + " - " + cost + " - " + type + " - " + targetEnterprise + " - " + modifier;
 	}
 }

@@ -165,8 +165,6 @@ public class BusinessManager : MonoBehaviour {
 	
 	public override string ToString()
 	{
-		string output = name + " - " + description + " - " + cost + " - " + type + " - " + targetEnterprise + " - " + modifier;
-		
-		return output;
+		return name + " - " + description + " - " + cost + " - " + type + " - " + targetEnterprise + " - " + modifier;
 	}
 }

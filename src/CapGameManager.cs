@@ -1151,8 +1151,7 @@ public class CapGameManager : MonoBehaviour
             int currentBuildingIndex = GetActiveBuildingIndexAtSite(sites[siteIndex]);
             if(currentBuildingIndex != -1)
             {
-                GameObject building = sites[siteIndex].transform.GetChild(currentBuildingIndex).gameObject;
-                return building;
+                return sites[siteIndex].transform.GetChild(currentBuildingIndex).gameObject;
             }
         }
 
@@ -2573,8 +2572,7 @@ public class CapGameManager : MonoBehaviour
     /// </summary>
     string SerializeStorePurchases()
     {
-        string purchaseData = string.Empty + Store.forwardDaysUsed;
-        return purchaseData;
+        return string.Empty + Store.forwardDaysUsed;
     }
 
     void DeserializeStorePurchases(string storePurchaseData)
