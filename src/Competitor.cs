@@ -262,10 +262,10 @@ public class Competitor : MonoBehaviour {
 			nameList = new List<string>();
 			TextAsset textAsset = Resources.Load("Competitors") as TextAsset;
 			if (textAsset.text != string.Empty) {
-				string[] nameNumberPairs = textAsset.text.Split('\n');
-				foreach (string nameNumberPair in nameNumberPairs) {
-					if (nameNumberPair != string.Empty)
-						nameList.Add(nameNumberPair);
+				string[] lines = textAsset.text.Split('\n');
+				foreach (string line in lines) {
+					if (line != string.Empty)
+						nameList.Add(line);
 				}
 			}
 			else {

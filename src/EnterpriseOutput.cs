@@ -225,8 +225,8 @@ public class EnterpriseOutput : MonoBehaviour {
 			if (CapGameManager.buyAmountPerClick == 1) {
 				return 1;
 			} else {
-				var nextBuy = targetEnterprise.quantity % CapGameManager.buyAmountPerClick;
-				var countTillDivisible = CapGameManager.buyAmountPerClick - nextBuy;
+				var remainder = targetEnterprise.quantity % CapGameManager.buyAmountPerClick;
+				var countTillDivisible = CapGameManager.buyAmountPerClick - remainder;
 				return countTillDivisible;
 			}
 		}
