@@ -61,7 +61,7 @@ public class Settings : MonoBehaviour
 				+"clipboard (CTRL-C/CMD-C).  Once it is in your system clipboard hit the button below.\n\nNote "
 				+"that it should read 'BEGIN EXPORT -...- END EXPORT'.  If you see Asian characters, try "
 				+"opening your text file in something other than Notepad! Also note that current "
-				+"save game data will be overwritten!").WrapText(65).ToString(),
+				+"save game data will be overwritten!").WrapText(65),
 				false,
 				DoImport
 			);
@@ -78,7 +78,7 @@ public class Settings : MonoBehaviour
 					ViewManager.instance.fullscreenConfirmationOverlay.ShowConfirmation
 					(
 						"Not supported!",
-						"EXPORT is not yet supported in Chrome WebGL.   Please use FireFox or Internet Explorer!".WrapText(50).ToString(),
+						"EXPORT is not yet supported in Chrome WebGL.   Please use FireFox or Internet Explorer!".WrapText(50),
 						true,
 						DoNothing
 					);
@@ -91,7 +91,7 @@ public class Settings : MonoBehaviour
 					ViewManager.instance.fullscreenConfirmationOverlay.ShowConfirmation
 					(
 						"Exported Data!",
-						"The EXPORT data has been placed in your system clipboard.  \n\nPaste (CTRL-V/CMD-V) in a text editor or Word and save off somewhere safe!".WrapText(50).ToString(),
+						"The EXPORT data has been placed in your system clipboard.  \n\nPaste (CTRL-V/CMD-V) in a text editor or Word and save off somewhere safe!".WrapText(50),
 						true,
 						DoNothing
 					);
