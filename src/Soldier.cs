@@ -560,8 +560,7 @@ public class Soldier : DamageableObject
             return target.transform.position;
 
         // Aim at roughly the center of the target's collider.
-        Vector3 targetCenter = target.GetComponent<Collider>().bounds.center;
-        return targetCenter;
+        return target.GetComponent<Collider>().bounds.center;
     }
     private void UpdateRangedAttackerState()
     {
@@ -1275,8 +1274,7 @@ public class Soldier : DamageableObject
         string textFromFile = textFile.text.Replace("\r", string.Empty);
         // Carriage returns are stripped and empty lines dropped. Line 0 is the prefab name and
         // line 1 is the display name.
-        string[] lines = textFromFile.Split(new string[] { "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
-        return lines;
+        return textFromFile.Split(new string[] { "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
     }
     public static Texture GetIconTexture(int index)
@@ -1295,9 +1293,9 @@ public class Soldier : DamageableObject
         string[] lines = GetDataFileLines(index);
         string prefabName = lines[0];
         GameObject prefab = LoadPrefab(prefabName);
-        GameObject html = (GameObject)Instantiate(prefab);
-        html.GetComponent<Soldier>().soldierIndex = index;
-        return html.GetComponent<Soldier>();
+        GameObject soldierObject = (GameObject)Instantiate(prefab);
+        soldierObject.GetComponent<Soldier>().soldierIndex = index;
+        return soldierObject.GetComponent<Soldier>();
     }
     public static GameObject LoadPrefab(string prefabName)
     {
