@@ -218,8 +218,8 @@ public class BattleQueue : MonoBehaviour
             queueButtonPrefab = Resources.Load("BattleQueueButton") as GameObject;
         }
 
-        GameObject buttonPrefab = (GameObject)GameObject.Instantiate(queueButtonPrefab);
-        button = buttonPrefab.GetComponent<ButtonIn3D>();
+        GameObject buttonObject = (GameObject)GameObject.Instantiate(queueButtonPrefab);
+        button = buttonObject.GetComponent<ButtonIn3D>();
         button.inputCamera = (GameObject.Find("UICamera")).GetComponent<Camera>();
 
         if (isUnlocked && icon == null)
@@ -317,8 +317,8 @@ public class BattleQueue : MonoBehaviour
                 // cannot round-trip.
                 string[] components = lines[index].Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
 
-                GameObject val = new GameObject("BattleQueue");
-                BattleQueue queue = val.AddComponent<BattleQueue>();
+                GameObject queueObject = new GameObject("BattleQueue");
+                BattleQueue queue = queueObject.AddComponent<BattleQueue>();
                 queue.prefab = Soldier.LoadPrefab(components[0]).gameObject;
 
                 // A parse failure stops the remaining fields but still adds the queue with
@@ -395,7 +395,7 @@ public class BattleQueue : MonoBehaviour
 
             output += info;
             output += "-";
-            int total = (int)queue.totalAmount;
+            int total = queue.totalAmount;
 
             // Deducting deployed units saves only those still in reserve, so deployed units are
             // not counted twice on reload. A reserve is never below zero.
