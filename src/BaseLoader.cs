@@ -55,8 +55,7 @@ public class BaseLoader : MonoBehaviour
     private void LoadRandomBases()
     {
         RandomizeBasePrefabIndexes();  
-        string rings = Serialize();
-        Deserialize(rings);
+        Deserialize(Serialize());
     }
 
     public void RandomizeBasePrefabIndexes()
