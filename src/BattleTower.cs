@@ -421,7 +421,7 @@ public class BattleTower : DamageableObject
             // The repair price is half the building cost scaled by the missing fraction of health.
             // Example: max health 100, health 40, building cost 1000 gives 0.6 * 1000 / 2 = 300.
             // At full health the cost is 0.
-            return ((double)(maxHealthPoints - healthPoints) / (double)maxHealthPoints) * BattleManager.instance.GetBuildingCost(this) / 2.0;
+            return ((maxHealthPoints - healthPoints) / maxHealthPoints) * BattleManager.instance.GetBuildingCost(this) / 2.0;
         }
     }
 
