@@ -111,8 +111,8 @@ public class BattleUnitsUI : MonoBehaviour
 			int soldierCount = 0;
 			if ( battleManager.playerQueues != null && battleManager.playerQueues.Length > i )
 			{
-				// A queue beyond the number of slots shows 0; the total is cut to an int.
-				soldierCount = (int) battleManager.playerQueues[ i ].totalAmount;
+				// A slot without a queue shows 0.
+				soldierCount = battleManager.playerQueues[ i ].totalAmount;
 			}
 
 			soldierUIArray[ i ].icon.transform.GetChild( 0 ).GetComponent<TextMesh>().text = "" + soldierCount;
