@@ -51,7 +51,7 @@ public class ActiveSoldierButton : MonoBehaviour
 
         //UPDATE BAR __------
         transform.GetChild(0).gameObject.SetActive(true);
-        // The cast avoids integer division; for example 30 of 120 health draws 0.25.
+        // The bar takes the health share as a float; for example 30 of 120 health draws 0.25.
         transform.GetChild(0).GetChild(1).gameObject.GetComponent<EnergyBar>().percentageToDraw = 
             (float) (targetSoldier.healthPoints / targetSoldier.maxHealthPoints);
         targetSoldier.SetEnergyBarColorByTeam( transform.GetChild (0).GetChild (1).gameObject.GetComponent<EnergyBar> () );
