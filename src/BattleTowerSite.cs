@@ -281,24 +281,24 @@ public class BattleTowerSite : MonoBehaviour
 
 	public static BattleTowerSite[] GetFilledSitesOfType( BattleTower.Type type, string tag )
 	{
-		List<BattleTowerSite> openSites = new List<BattleTowerSite>();
+		List<BattleTowerSite> filledSites = new List<BattleTowerSite>();
 
 		foreach ( var site in sites )
 		{
 			if ( type == site.type && site.isOccupied && site.gameObject.activeSelf && site.tag == tag )
 			{
-				openSites.Add( site );
+				filledSites.Add( site );
 			}
 		}
 
 		// Returns null rather than an empty array when nothing matches, so callers must check for
 		// null.
-		if ( openSites.Count == 0 )
+		if ( filledSites.Count == 0 )
 		{
 			return null;
 		}
 
-		return openSites.ToArray();
+		return filledSites.ToArray();
 	}
 
 	/// <summary>
@@ -529,13 +529,13 @@ public class BattleTowerSite : MonoBehaviour
 			else
 			{
 				// The text before the first '-' in the tower data names the prefab to load.
-				string[] unityParts = parts[ 1 ].Split( '-' );
+				string[] towerParts = parts[ 1 ].Split( '-' );
 
 				if ( matchingSites[ 0 ].transform.childCount == 0 )
 				{
-					LoadTowerIntoSite( unityParts[ 0 ], matchingSites[ 0 ], false );
+					LoadTowerIntoSite( towerParts[ 0 ], matchingSites[ 0 ], false );
 				}
-				else if ( matchingSites[ 0 ].transform.GetChild( 0 ).name.Contains( unityParts[ 0 ] ) == false )
+				else if ( matchingSites[ 0 ].transform.GetChild( 0 ).name.Contains( towerParts[ 0 ] ) == false )
 				{
 					// Destory it
 					GameObject child = matchingSites[ 0 ].transform.GetChild( 0 ).gameObject;
@@ -543,7 +543,7 @@ public class BattleTowerSite : MonoBehaviour
 					Destroy( child );
 
 					// Load new tower
-					LoadTowerIntoSite( unityParts[ 0 ], matchingSites[ 0 ], false );
+					LoadTowerIntoSite( towerParts[ 0 ], matchingSites[ 0 ], false );
 				}
 
 				// Load values
