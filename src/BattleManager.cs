@@ -1450,15 +1450,15 @@ public class BattleManager : MonoBehaviour {
             }
         }
 
-        List<PendingSpawn> unSpawned = new List<PendingSpawn>();
+        List<PendingSpawn> placedSpawns = new List<PendingSpawn>();
         foreach (PendingSpawn spawn in pendingSpawns) {
             if (PlaceSoldierInSpawnArea(spawn.areaToSpawn, spawn.soldierToSpawn)) {
                 anySpawned = true;
-                unSpawned.Add(spawn);
+                placedSpawns.Add(spawn);
             }
         }
 
-        foreach (PendingSpawn spawn in unSpawned) {
+        foreach (PendingSpawn spawn in placedSpawns) {
             pendingSpawns.Remove(spawn);
         }
     }
