@@ -47,10 +47,7 @@ public class PreloadSceneController : MonoBehaviour {
             startTime = totalSeconds;
         }
 
-        var s = (totalSeconds - startTime).ToString("N2");
-        var s2 = lastDelta.ToString("N2");
-
-        return s + " - " + s2;
+        return (totalSeconds - startTime).ToString("N2") + " - " + lastDelta.ToString("N2");
     }
 
     private float totalSeconds
