@@ -33,7 +33,7 @@ public class ServerTime : MonoBehaviour
                 // Server time advanced by real seconds since the response, unaffected by
                 // Time.timeScale. Example: 12:00:00 received at realtime 30s reads 12:00:15 at
                 // 45s.
-                return lastServerTime + System.TimeSpan.FromSeconds((Time.realtimeSinceStartup - gameTimeAtLastServerUpdate));
+                return lastServerTime + System.TimeSpan.FromSeconds(Time.realtimeSinceStartup - gameTimeAtLastServerUpdate);
             }
         }
     }
