@@ -30,7 +30,7 @@ public class FpsCounter : MonoBehaviour {
 		
 		// Counts frames over a window just over one second and does not divide by the elapsed
 		// time. For example, 61 frames in 1.02 s gives fps 61.
-		if(((double)Time.realtimeSinceStartup-frameStartTime)>1)
+		if((Time.realtimeSinceStartup-frameStartTime)>1)
 		{
 			fps = frame;
 			frame = 0;

@@ -23,8 +23,8 @@ public class ScrollTexture : MonoBehaviour
 			currentOffset += scrollSpeed * totalUpdateDelta;
 			// The C# remainder keeps the sign, so each component stays within (-1, 1) and the
 			// offset does not grow without bound.
-			currentOffset.x = (float)(currentOffset.x % 1.0f);
-			currentOffset.y = (float)(currentOffset.y % 1.0f);
+			currentOffset.x = currentOffset.x % 1.0f;
+			currentOffset.y = currentOffset.y % 1.0f;
 			GetComponent<Renderer>().material.SetTextureOffset("_MainTex", currentOffset);
 			totalUpdateDelta = 0;
 		}

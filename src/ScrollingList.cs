@@ -314,7 +314,7 @@ public class ScrollingList : MonoBehaviour
             Vector3 touchPosition;
             if (Input.touchCount > 0)
             {
-                touchPosition = (Vector3)Input.touches[0].position;
+                touchPosition = Input.touches[0].position;
             } else {
                 touchPosition = Input.mousePosition;
             }

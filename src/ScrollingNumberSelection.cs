@@ -213,7 +213,7 @@ public class ScrollingNumberSelection : MonoBehaviour
             Vector3 touchPosition;
             if (Input.touchCount > 0)
             {
-                touchPosition = (Vector3)Input.touches[0].position;
+                touchPosition = Input.touches[0].position;
             } else {
                 touchPosition = Input.mousePosition;
             }

@@ -484,7 +484,7 @@ public class ViewManager : MonoBehaviour
 			{
 				float i = .7f - ((float)CapGameManager.highestBuildingLevel/5)*.7f;
 				
-				float k = .7f - ((float)CapGameManager.highestOperatingEnterpriseIndex/(float)(CapGameManager.instance.enterpriseCount-3))*.7f;
+				float k = .7f - ((float)CapGameManager.highestOperatingEnterpriseIndex/(CapGameManager.instance.enterpriseCount-3))*.7f;
 				if(k < i)
 					i = k;
 				
