@@ -143,9 +143,7 @@ public class CameraFollowSmooth : MonoBehaviour
         if (avoidRange != 0 && finalHeight >= (avoidHeight - avoidRange) && finalHeight <= (avoidHeight + avoidRange))
         {
             // With height 0 and range 4, -1.9 snaps to -4 and 1.9 snaps to 4.
-            float avoidMidpoint = avoidHeight;
-
-            if (finalHeight > avoidMidpoint)
+            if (finalHeight > avoidHeight)
             {
                 finalHeight = avoidHeight + avoidRange;
             }
@@ -194,11 +192,8 @@ public class CameraFollowSmooth : MonoBehaviour
         }
         else if (followMode == FollowMode.BiasX)
         { // keep the camera and target on the same Z plane.  don't rotate on this axis.  move only on X and Y
-            // Despite its name this holds a Z coordinate: the camera stays distanceFromTarget
-            // behind the target along -Z.
-            float wantedAngle = target.position.z - distanceFromTarget + positionOffset.z;
-
-            float newZ = wantedAngle;
+            // The camera stays distanceFromTarget behind the target along -Z.
+            float newZ = target.position.z - distanceFromTarget + positionOffset.z;
             float newX = target.position.x + positionOffset.x;
             finalPosition = new Vector3(newX, wantedHeight, newZ);
             finalPosition = Vector3.Lerp(transform.position, finalPosition, movementDamping * Time.deltaTime);
