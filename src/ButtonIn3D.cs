@@ -210,9 +210,8 @@ public class ButtonIn3D : MonoBehaviour
             mousePos = touch.position;
         }
 
-        Vector3 cameraOffset = transform.position;
         // Depth for ScreenToWorldPoint: the camera-to-object distance along Z.
-        float dist = cameraOffset.z - inputCamera.transform.position.z;
+        float dist = transform.position.z - inputCamera.transform.position.z;
         mousePos.z = dist;
 
         mousePos = inputCamera.ScreenToWorldPoint(mousePos);

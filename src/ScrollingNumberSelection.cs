@@ -257,9 +257,9 @@ public class ScrollingNumberSelection : MonoBehaviour
     {
         // Alpha falls with distance from the centre. With sizeY 1 and 2 extra numbers, a text 2
         // units away gets alpha 0.
-        float yDifferenceFactor = Mathf.Abs(targetObject.transform.position.y - transform.position.y);
+        float yDifference = Mathf.Abs(targetObject.transform.position.y - transform.position.y);
         Color numberColor = targetObject.GetComponent<Renderer>().material.color;
-        numberColor.a = 1 - (yDifferenceFactor) / maxSizeY;
+        numberColor.a = 1 - (yDifference) / maxSizeY;
         targetObject.GetComponent<Renderer>().material.color = numberColor;
     }
 	
