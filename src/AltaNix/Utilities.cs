@@ -303,9 +303,9 @@ namespace AltaNix
                 T[] childResults = FindChildrenOfType<T>(gameObject.transform.GetChild(i).gameObject);
                 if (childResults != null && childResults.Length > 0)
                 {
-                    foreach (T remadeResult in childResults)
+                    foreach (T childResult in childResults)
                     {
-                        results.Add(remadeResult);
+                        results.Add(childResult);
                     }
                 }
             }
