@@ -12,7 +12,7 @@ public class CloneContainer : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
-		GameObject go = (GameObject) transform.GetChild(0).gameObject;
+		GameObject go = transform.GetChild(0).gameObject;
 		
 		for ( int i = 0; i < cloneCount; i++ )
 		{

@@ -74,7 +74,7 @@ public class GameObjectPool : MonoBehaviour {
 			pooledGO.parentPool = this;
 		}
 		
-		(go.transform as Transform).parent = transform;
+		go.transform.parent = transform;
 		go.SetActive(false);
 		// Pooled objects are reset to the prefab's scale whenever they are handed out.
 		startingScale=prefab.transform.localScale;	

@@ -33,11 +33,11 @@ public class GuiLinearIndicator : MonoBehaviour {
 		
 		// Sizes and offsets are in 1280x800 reference units. On a 1920-wide screen appScale is
 		// 1.5, so a 512 px texture at textureScale 0.25 draws 192 px wide.
-		float appScale = ((float)Screen.width / 1280f) * 1f;
+		float appScale = (Screen.width / 1280f) * 1f;
 		
 		// Are we scaling in the Y?
 		if(!scaleToScreenWidth)
-			appScale = ((float)Screen.height / 800f) * 1f;
+			appScale = (Screen.height / 800f) * 1f;
 		
 		float scale=textureScale*appScale;
 					

@@ -63,10 +63,10 @@ public class StickyParticles : MonoBehaviour
 		// EnableEmissionAtRate sets stopReducingEmission to end the loop early; the system it
 		// restarted then keeps playing.
 		stopReducingEmission = false;
-		float reductionRate = startingEmissionRate / (float)interval;
+		float reductionRate = startingEmissionRate / interval;
 		while (!stopReducingEmission && GetComponent<ParticleSystem>().emissionRate > 1.0f)
 		{
-			GetComponent<ParticleSystem>().emissionRate -= ((float)reductionRate * Time.fixedDeltaTime);
+			GetComponent<ParticleSystem>().emissionRate -= (reductionRate * Time.fixedDeltaTime);
 			yield return new WaitForFixedUpdate();
 		}
 
