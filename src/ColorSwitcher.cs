@@ -176,8 +176,8 @@ public class ColorSwitcher : MonoBehaviour {
 	    if (colorSwitchSets != null && colorSwitchSets.Length>0)
 		{
 			// A null array counts as length 1, so with both null the index is always 0.
-			int currentArray = Mathf.Max(colorSwitchSets[0].colorArray == null ? 1: colorSwitchSets[0].colorArray.Length, colorSwitchSets[0].textureArray == null ? 1: colorSwitchSets[0].textureArray.Length );
-			SwitchColor(Random.Range(0,currentArray));
+			int arrayLength = Mathf.Max(colorSwitchSets[0].colorArray == null ? 1: colorSwitchSets[0].colorArray.Length, colorSwitchSets[0].textureArray == null ? 1: colorSwitchSets[0].textureArray.Length );
+			SwitchColor(Random.Range(0,arrayLength));
 		}
 		else
 		{

@@ -31,8 +31,8 @@ public class FallingGuiTexture : MonoBehaviour {
 
 	void Update () {
 		if (IntersectsAttachArea ()) {
-			Button2D other = gameObject.GetComponent<Button2D>();
-			other.isDragable = false;
+			Button2D button = gameObject.GetComponent<Button2D>();
+			button.isDragable = false;
 			// Tagging itself Attach lets later falling textures land on this one.
 			gameObject.tag = "Attach";
 			

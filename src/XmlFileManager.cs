@@ -34,8 +34,8 @@ public class XmlFileManager : MonoBehaviour {
     public static int GetNodeCount(XDocument xmldoc, string prefix, string nodeName)
     {
 	    // get all the elements with name
-	    var x_nodeX = xmldoc.Descendants(prefix+nodeName);       
-        return x_nodeX.Count();
+	    var nodes = xmldoc.Descendants(prefix+nodeName);       
+        return nodes.Count();
 
     }//end GetNodeCount
 
@@ -47,9 +47,7 @@ public class XmlFileManager : MonoBehaviour {
 	    var instruction = xmldoc.Descendants(prefix+nodeName);
 
 	    // ElementAt throws when nodeIndex is at or past the match count.
-	    string text = WrapText(instruction.ElementAt(nodeIndex).Value, WrapTextLength);
-
-        return text;
+	    return WrapText(instruction.ElementAt(nodeIndex).Value, WrapTextLength);
 
     }//end GetNodeAsString
 
