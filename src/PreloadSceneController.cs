@@ -52,7 +52,7 @@ public class PreloadSceneController : MonoBehaviour {
 
     private float totalSeconds
     {
-        // Real time since the start, read once, so it does not wrap at the top of the hour.
+        // Real time since the start, so it does not wrap at the top of the hour.
         get { return Time.realtimeSinceStartup; }
     }
 
